@@ -1,0 +1,19 @@
+using WeldaVio.GarveTec_API;
+
+namespace WeldaVio.Core
+{
+    /// <summary>
+    /// Both implementations persist on every property set; Save forces another write of the current
+    /// state.
+    /// </summary>
+    public interface IConfiguration
+    {
+        string MachineId { get; set; }
+        string ProfileName { get; set; }
+        Profiles Profiles { get; set; }
+        string SessionId { get; set; }
+        UserInfo UserInfo { get; set; }
+
+        void Save();
+    }
+}

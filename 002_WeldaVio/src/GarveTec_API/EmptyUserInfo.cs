@@ -1,0 +1,19 @@
+namespace WeldaVio.GarveTec_API
+{
+	using System;
+	using System.ServiceModel;
+	using WeldaVio.Web;
+
+	public class EmptyUserInfo : UserInfo
+	{
+		public EmptyUserInfo()
+		{
+			Username = "";
+			Name = "";
+			Email = "";
+			OCRRequests = new UserOCRRequests(0, 0);
+			// The blank user gets zero OCR requests and a license marked expired.
+			AWLicenseInfo = new LicenseInfo("", "", "", DateTime.Now, true, "expired");
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace WeldaVio.OfflineContent
+{
+    /// <summary>
+    /// Values follow declaration order; inserting a member shifts every later number.
+    /// </summary>
+    public enum DownloadItemStatus
+    {
+        Pending,
+        Downloading,
+        Downloaded,
+        Unzipping,
+        Unzipped,
+        Cancelled,
+        Error
+    }
+}

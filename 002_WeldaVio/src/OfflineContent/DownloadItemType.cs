@@ -1,0 +1,12 @@
+namespace WeldaVio.OfflineContent
+{
+    /// <summary>
+    /// Values follow declaration order; inserting a member shifts every later number.
+    /// </summary>
+    public enum DownloadItemType
+    {
+        GeneralDictionary,
+        Dictionary,
+        Voice
+    }
+}
