@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using WeldaVio.Core;
 using WeldaVio.Helpers;
+using WeldaVio.Interop;
 using WeldaVio.Windows.ContextMenuWindows;
 using WeldaVio.Resources;
 using WeldaVio.TTS;
@@ -92,12 +93,6 @@ namespace WeldaVio.Windows
             get { return Border.Margin; }
             set { Border.Margin = value; }
         }
-
-        [DllImport("user32.dll")]
-        public static extern int GetWindowLong(IntPtr hWnd, int nIndex);
-
-        [DllImport("user32.dll")]
-        public static extern IntPtr SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         public ToolbarWindow(WeldaVioService service)
         {
@@ -240,7 +235,7 @@ namespace WeldaVio.Windows
             _handle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             WeldaVioService.AddWindowToIgnoreList(_handle);
             // WS_EX_TOOLWINDOW keeps the toolbar off the taskbar and out of Alt+Tab.
-            SetWindowLong(_handle, GWL_EXSTYLE, GetWindowLong(_handle, GWL_EXSTYLE) | WS_EX_TOOLWINDOW);
+            WinApi.SetWindowLong(_handle, GWL_EXSTYLE, WinApi.GetWindowLong(_handle, GWL_EXSTYLE) | WS_EX_TOOLWINDOW);
 
             // Set owners on all windows to ensure they always draw above
             _logWindow.Owner = this;
@@ -388,7 +383,7 @@ namespace WeldaVio.Windows
                 if (_mouseDownButton != null || _loadingButton != null)
                 {
                     // Prevent focus change
-                    SetWindowLong(_handle, GWL_EXSTYLE, GetWindowLong(_handle, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
+                    WinApi.SetWindowLong(_handle, GWL_EXSTYLE, WinApi.GetWindowLong(_handle, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
                 }
             }
         }
@@ -400,7 +395,7 @@ namespace WeldaVio.Windows
             if (_mouseDownButton != null || _loadingButton != null)
             {
                 // Restore ability to focus
-                SetWindowLong(_handle, GWL_EXSTYLE, GetWindowLong(_handle, GWL_EXSTYLE) & WS_EX_NOACTIVATE_OFF);
+                WinApi.SetWindowLong(_handle, GWL_EXSTYLE, WinApi.GetWindowLong(_handle, GWL_EXSTYLE) & WS_EX_NOACTIVATE_OFF);
                 _mouseDownButton = null;
                 _loadingButton = null;
 

@@ -50,7 +50,7 @@ namespace WeldaVio
       return type.InvokeMember(sProperty, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.GetField | System.Reflection.BindingFlags.GetProperty, null, obj, null);
     }
 
-    internal static object InvokeMethod(object obj, string sProperty, object[] oParam)
+    internal static object InvokeMethod(object obj, string sProperty, params object[] oParam)
     {
       return obj.GetType().InvokeMember(sProperty, System.Reflection.BindingFlags.InvokeMethod, null, obj, oParam);
     }

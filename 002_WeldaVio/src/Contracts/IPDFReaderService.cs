@@ -36,10 +36,10 @@ namespace WeldaVio.Contracts
         void ClearSelection(SelectionBoundary selectionBoundary);
 
         [OperationContract]
-        string ReadFromCaret();
+        string ReadFromCaret(int charactersAfter);
 
         [OperationContract]
-        string ReadToCaret();
+        string ReadToCaret(int charactersBefore);
 
         [OperationContract]
         string ReadAll();

@@ -19,7 +19,8 @@ namespace WeldaVio.Core
         public enum ConfigurationType
         {
             Standard, 
-            Portable
+            Portable,
+            Dynamic = Standard
         }
     }
 }

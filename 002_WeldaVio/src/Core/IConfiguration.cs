@@ -13,6 +13,8 @@ namespace WeldaVio.Core
         Profiles Profiles { get; set; }
         string SessionId { get; set; }
         UserInfo UserInfo { get; set; }
+        bool DictionaryPredictionsVisible { get; set; }
+        System.DateTime UpdateRemindDate { get; set; }
 
         void Save();
     }

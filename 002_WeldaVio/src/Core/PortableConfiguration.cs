@@ -84,6 +84,34 @@ namespace WeldaVio.Core
             }
         }
 
+        private bool _dictionaryPredictionsVisible = true;
+        public bool DictionaryPredictionsVisible
+        {
+            get
+            {
+                return _dictionaryPredictionsVisible;
+            }
+            set
+            {
+                _dictionaryPredictionsVisible = value;
+                Save();
+            }
+        }
+
+        private DateTime _updateRemindDate;
+        public DateTime UpdateRemindDate
+        {
+            get
+            {
+                return _updateRemindDate;
+            }
+            set
+            {
+                _updateRemindDate = value;
+                Save();
+            }
+        }
+
         /// <summary>
         /// If the file is missing or unreadable, every field keeps its initial value. Each key is
         /// read in its own try so one bad entry doesn't lose the others.
@@ -121,6 +149,14 @@ namespace WeldaVio.Core
             try
             {
                 _profileName = (string)json["profileName"];
+            }
+            catch
+            { }
+
+            try
+            {
+                _dictionaryPredictionsVisible = (bool?)json["dictionaryPredictionsVisible"] ?? true;
+                _updateRemindDate = (DateTime?)json["updateRemindDate"] ?? DateTime.MinValue;
             }
             catch
             { }
@@ -168,7 +204,7 @@ namespace WeldaVio.Core
             try
             {
                 // Starting from the file's current content keeps keys this class doesn't write. A
-                // corrupt file has already been deleted by Load, so only these five keys remain.
+                // corrupt file has already been deleted by Load, so only these seven keys remain.
                 json = Load();
             }
             catch
@@ -179,6 +215,8 @@ namespace WeldaVio.Core
             json["sessionId"] = _sessionId;
             json["machineId"] = _machineId;
             json["profileName"] = _profileName;
+            json["dictionaryPredictionsVisible"] = _dictionaryPredictionsVisible;
+            json["updateRemindDate"] = _updateRemindDate;
 
             json["profiles"] = JsonConvert.SerializeObject(_profiles);
             json["userInfo"] = JsonConvert.SerializeObject(_userInfo);

@@ -88,7 +88,7 @@ namespace WeldaVio.Core
         {
             get
             {
-                if (string.IsNullOrEmpty(Default.Profiles))
+                if (string.IsNullOrEmpty(Default.UserInfo))
                     return null;
 
                 try
@@ -109,6 +109,32 @@ namespace WeldaVio.Core
                 else
                     Default.UserInfo = JsonConvert.SerializeObject(value);
 
+                Default.Save();
+            }
+        }
+
+        public bool DictionaryPredictionsVisible
+        {
+            get
+            {
+                return Default.DictionaryPredictionsVisible;
+            }
+            set
+            {
+                Default.DictionaryPredictionsVisible = value;
+                Default.Save();
+            }
+        }
+
+        public System.DateTime UpdateRemindDate
+        {
+            get
+            {
+                return Default.UpdateRemindDate;
+            }
+            set
+            {
+                Default.UpdateRemindDate = value;
                 Default.Save();
             }
         }

@@ -6,12 +6,12 @@ using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
-using WeldaVio.Forms;
 using System.Threading;
 using WeldaVio.Helpers;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using WeldaVio.NLP;
+using WeldaVio.TTS;
 using System.ComponentModel;
 using WeldaVio.Exceptions;
 using System.Globalization;
@@ -678,7 +678,7 @@ namespace WeldaVio.GarveTec_API
                     {
                         string jErrorTypeString = (string)jErrorType;
                         string[] fromTo = jErrorTypeString.Split(':');
-                        errorTypes.Add(new ErrorType(fromTo[0], fromTo[1]));
+                        errorTypes.Add(new ErrorType(fromTo[0], fromTo[1], null, true));
                     }
 
                     predictionResult.SpeechModelPredictions.Add(new Prediction((string)jSpeechModelPrediction["word"],
@@ -1009,7 +1009,7 @@ namespace WeldaVio.GarveTec_API
 
         public string GetThirdPartyLoginUrl(ThirdPartyLoginProvider thirdPartyLoginProvider)
         {
-            if (thirdPartyLoginProvider == ThirdPartyLoginProvider.UNILogin)
+            if (thirdPartyLoginProvider == ThirdPartyLoginProvider.UNIC)
             {
                 return UNIC_LOGIN_URL;
             } else {

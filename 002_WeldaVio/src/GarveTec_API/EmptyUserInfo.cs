@@ -2,11 +2,10 @@ namespace WeldaVio.GarveTec_API
 {
 	using System;
 	using System.ServiceModel;
-	using WeldaVio.Web;
 
 	public class EmptyUserInfo : UserInfo
 	{
-		public EmptyUserInfo()
+		public EmptyUserInfo() : base("", "", "")
 		{
 			Username = "";
 			Name = "";

@@ -1,6 +1,5 @@
 namespace WeldaVio.GarveTec_API
 {
-	using WeldaVio.Web;
 
 	using System;
 	using System.Text.RegularExpressions;

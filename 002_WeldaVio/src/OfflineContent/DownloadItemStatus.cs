@@ -5,7 +5,7 @@ namespace WeldaVio.OfflineContent
     /// </summary>
     public enum DownloadItemStatus
     {
-        Pending,
+        NotStarted,
         Downloading,
         Downloaded,
         Unzipping,

@@ -205,7 +205,7 @@ namespace WeldaVio.OfflineContent
             {
                 // Keeps only the last path segment, e.g. "C:\Data\GeneralDictionaries\en-GB" gives
                 // "en-GB". This is the name that validation and DeprecatedLanguages use.
-                var folderName = folder.Remove(0, folder.LastIndexOf('\\') + 1);
+                var folderName = Path.GetFileName(folder);
                 var subfolder = Path.Combine(GeneralDictionariesFolder, folderName);
 
                 // Check if it is a valid GeneralDictionary folder
@@ -252,7 +252,7 @@ namespace WeldaVio.OfflineContent
 
             foreach (var folder in folders)
             {
-                var folderName = folder.Remove(0, folder.LastIndexOf('\\') + 1);
+                var folderName = Path.GetFileName(folder);
                 var subfolder = Path.Combine(DictionariesFolder, folderName);
 
                 // Check if it is a valid dictionary folder
@@ -308,7 +308,7 @@ namespace WeldaVio.OfflineContent
 
             foreach (var folder in folders)
             {
-                var folderName = folder.Remove(0, folder.LastIndexOf('\\') + 1);
+                var folderName = Path.GetFileName(folder);
 
                 // Check if it is a valid voice folder
                 if (!OfflineContentHelper.IsValidVoice(folderName))
@@ -734,6 +734,7 @@ namespace WeldaVio.OfflineContent
         public enum LanguageItemStatus
         {
             Online,
+            NotInProgress = Online,
             Downloading,
             Unzipping,
             Offline

@@ -72,5 +72,29 @@ namespace WeldaVio.Properties {
                 this["Profiles"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool DictionaryPredictionsVisible {
+            get {
+                return ((bool)(this["DictionaryPredictionsVisible"]));
+            }
+            set {
+                this["DictionaryPredictionsVisible"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0001-01-01T00:00:00")]
+        public global::System.DateTime UpdateRemindDate {
+            get {
+                return ((global::System.DateTime)(this["UpdateRemindDate"]));
+            }
+            set {
+                this["UpdateRemindDate"] = value;
+            }
+        }
     }
 }

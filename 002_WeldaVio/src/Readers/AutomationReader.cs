@@ -69,7 +69,7 @@ namespace WeldaVio.Readers
                 // further than that before the caret.
                 range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, -100);
                 int charactersRead = 0;
-                string separators = Separators.AllSeparators;
+                string separators = new string(Separators.AllSeparators);
                 while (true)
                 {
                     range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, -1);
@@ -109,7 +109,7 @@ namespace WeldaVio.Readers
 
                 char ch = ' ';
                 int lookIndex = 0;
-                string separators = Separators.AllSeparators;
+                string separators = new string(Separators.AllSeparators);
                 bool lookingForStartFullStop = false;
                 bool found = false;
 

@@ -7,6 +7,18 @@ namespace WeldaVio.Readers
     /// By default reads go through the clipboard, editing members do nothing and GetCursorPosition
     /// returns -1. Only overriding readers support cursor and edit operations.
     /// </summary>
+    public class WordDelimiterText
+    {
+        public readonly string Text;
+        public readonly int CaretIndex;
+
+        public WordDelimiterText(string text, int caretIndex)
+        {
+            Text = text;
+            CaretIndex = caretIndex;
+        }
+    }
+
     public abstract class Reader : IReader
     {
         protected IntPtr _hWnd;
@@ -101,6 +113,30 @@ namespace WeldaVio.Readers
         public bool HasCursor
         {
             get { return _hasCursor; }
+        }
+
+        /// <summary>
+        /// True for readers that can select text in their window, which is what highlighting
+        /// needs.
+        /// </summary>
+        public bool CanSelect
+        {
+            get { return GetType().GetMethod("SelectText").DeclaringType != typeof(Reader); }
+        }
+
+        /// <summary>
+        /// The text from the start of the word at the caret onwards, with the caret's index in it;
+        /// null when the reader cannot read around the caret.
+        /// </summary>
+        virtual public WordDelimiterText ReadFromWordDelimiter()
+        {
+            string toCaret = ReadToCaret();
+            string fromCaret = ReadFromCaret();
+            if (toCaret == null || fromCaret == null)
+                return null;
+
+            int caretIndex = Math.Min(Math.Max(CharactersToWordDelimiter(), 0), toCaret.Length);
+            return new WordDelimiterText(toCaret.Substring(toCaret.Length - caretIndex) + fromCaret, caretIndex);
         }
 
         virtual public void Test()

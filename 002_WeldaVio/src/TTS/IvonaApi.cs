@@ -55,7 +55,7 @@ namespace WeldaVio.TTS
 
             Codec outputCodec;
             MemoryStream stream = new MemoryStream();
-            List<GarveTec_API.TTSMark> ttsMarksList = new List<GarveTec_API.TTSMark>();
+            List<TTSMark> ttsMarksList = new List<TTSMark>();
 
             NIvonaInstance ivInstance = null;
             NIvonaVoice ivVoice = null;
@@ -93,7 +93,7 @@ namespace WeldaVio.TTS
                     {
                         if (m.getType() == NIvonaBoundaryMark.Type.WORD)
                         {
-                            GarveTec_API.TTSMark mark = new GarveTec_API.TTSMark();
+                            TTSMark mark = new TTSMark();
                             
                             mark.TextIndex = byteOffsets[m.getStartTextOffset()];
                             // The end offset is exclusive, so the last byte is end - 1; the +1

@@ -1,11 +1,5 @@
-using CSCore.SoundOut;
-
 namespace WeldaVio.TTS
 {
-    /// <summary>
-    /// Names here take precedence over same-named types from the imported CSCore.SoundOut
-    /// namespace.
-    /// </summary>
     public enum PlaybackState
     {
         Loading,

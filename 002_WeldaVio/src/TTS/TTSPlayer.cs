@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
 using WeldaVio.OfflineContent;
+using Sentence = WeldaVio.NLP.Sentence;
 
 namespace WeldaVio.TTS
 {

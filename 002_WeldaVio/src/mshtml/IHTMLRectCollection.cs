@@ -1,0 +1,12 @@
+namespace WeldaVio.mshtml
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// The layout rectangles of an element.
+    /// </summary>
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("3050F4A4-98B5-11CF-BB82-00AA00BDCE0B")]
+    public interface IHTMLRectCollection
+    {
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using WeldaVio.Core;
+using WeldaVio.GarveTec_API;
+using WeldaVio.NLP;
+using WeldaVio.OfflineContent;
+using Xunit;
+
+namespace WeldaVio.Tests
+{
+    [Collection("Service")]
+    public class ConfigurationTests
+    {
+        [Fact]
+        public void PortableSettingsAreReadBackByANewInstance()
+        {
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
+            var first = new PortableConfiguration();
+            var profiles = new Profiles();
+            var profile = new Profile { ReaderVoice = "da_naja", ProsodyRate = 80 };
+            profile.DefaultErrorTypes.Add(new ErrorType("f", "v", false, true));
+            profile.Dictionaries.Add(new AWDictionary("d1") { Name = "Mine", Enabled = true });
+            profile.Dictionaries[0].Entries.Add("weldavio");
+            profiles.Add("da-DK", profile);
+            first.Profiles = profiles;
+            first.ProfileName = "da-DK";
+            first.SessionId = "session-1";
+            first.MachineId = "machine-1";
+            first.UserInfo = new UserInfo("ann", "Ann", "ann@example.org");
+
+            var second = new PortableConfiguration();
+
+            Assert.Equal("da-DK", second.ProfileName);
+            Assert.Equal("session-1", second.SessionId);
+            Assert.Equal("machine-1", second.MachineId);
+            Assert.Equal("ann", second.UserInfo.Username);
+            var read = second.Profiles["da-DK"];
+            Assert.Equal("da_naja", read.ReaderVoice);
+            Assert.Equal(80, read.ProsodyRate);
+            Assert.Equal("f:v:0", read.DefaultErrorTypes[0].ToString(true));
+            Assert.Equal("Mine", read.Dictionaries[0].Name);
+            Assert.Equal(new[] { "weldavio" }, read.Dictionaries[0].Entries);
+        }
+
+        [Fact]
+        public void SettingsUserInfoIsReadWhenNoProfilesAreStored()
+        {
+            var configuration = new SettingsConfiguration();
+            configuration.Profiles = null;
+            configuration.UserInfo = new UserInfo("bo", "Bo", "bo@example.org");
+
+            Assert.Equal("bo", configuration.UserInfo.Username);
+
+            configuration.UserInfo = null;
+            Assert.Null(configuration.UserInfo);
+        }
+    }
+
+    [Collection("Service")]
+    public class OfflineContentTests
+    {
+        [Fact]
+        public void DictionaryLaidOutOnDiskIsOfflineAndAMissingOneOnline()
+        {
+            TestService.Create();
+            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "en-GB");
+            Directory.CreateDirectory(folder);
+            foreach (var file in new[] { "1grams.dat", "2grams.dat", "3grams.dat", "abbreviations.txt", "constants.dat", "dictionary.dat", "lower-dictionary.dat" })
+                File.WriteAllText(Path.Combine(folder, file), "");
+            File.WriteAllText(Path.Combine(folder, "version.txt"), OfflineContentHelper.DictionaryVersion.ToString());
+            var missing = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "da-DK");
+            if (Directory.Exists(missing))
+                Directory.Delete(missing, true);
+
+            WeldaVioService.OfflineContentManager.UpdateOfflineContent();
+
+            Assert.Contains("en-GB", WeldaVioService.OfflineContentManager.OfflineDictionaries);
+            Assert.Equal(OfflineContentManager.DictionaryItemStatus.Offline, WeldaVioService.OfflineContentManager.GetDictionaryStatus("en-GB"));
+            Assert.Equal(OfflineContentManager.DictionaryItemStatus.Online, WeldaVioService.OfflineContentManager.GetDictionaryStatus("da-DK"));
+        }
+
+        [Fact]
+        public void OutdatedDictionaryIsDeprecated()
+        {
+            TestService.Create();
+            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "nl-NL");
+            Directory.CreateDirectory(folder);
+            foreach (var file in new[] { "1grams.dat", "2grams.dat", "3grams.dat", "abbreviations.txt", "constants.dat", "dictionary.dat", "lower-dictionary.dat" })
+                File.WriteAllText(Path.Combine(folder, file), "");
+            File.WriteAllText(Path.Combine(folder, "version.txt"), "1");
+
+            WeldaVioService.OfflineContentManager.UpdateOfflineContent();
+
+            Assert.Contains("nl-NL", WeldaVioService.OfflineContentManager.DeprecatedLanguages);
+            Assert.DoesNotContain("nl-NL", WeldaVioService.OfflineContentManager.OfflineDictionaries);
+        }
+    }
+
+    public class NlpTests
+    {
+        [Fact]
+        public void NonIsoTextSplitsIntoSentencesWithOffsets()
+        {
+            var parsed = new NlpManager(null).ParseNonIsoText("مرحبا. كيف حالك؟ Hi!");
+
+            Assert.Equal(new[] { "مرحبا. ", "كيف حالك؟ Hi!" }, parsed.Sentences.Select(s => s.Text));
+            Assert.Equal(7, parsed.Sentences[1].Offset);
+            Assert.True(parsed.LastCharEndsSentence);
+            Assert.False(new NlpManager(null).ParseNonIsoText("Hi. ").LastCharEndsSentence);
+        }
+    }
+}
