@@ -64,7 +64,7 @@ namespace WeldaVio.Tests
         public void DictionaryLaidOutOnDiskIsOfflineAndAMissingOneOnline()
         {
             TestService.Create();
-            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "en-GB");
+            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "it-IT");
             Directory.CreateDirectory(folder);
             foreach (var file in new[] { "1grams.dat", "2grams.dat", "3grams.dat", "abbreviations.txt", "constants.dat", "dictionary.dat", "lower-dictionary.dat" })
                 File.WriteAllText(Path.Combine(folder, file), "");
@@ -75,8 +75,8 @@ namespace WeldaVio.Tests
 
             WeldaVioService.OfflineContentManager.UpdateOfflineContent();
 
-            Assert.Contains("en-GB", WeldaVioService.OfflineContentManager.OfflineDictionaries);
-            Assert.Equal(OfflineContentManager.DictionaryItemStatus.Offline, WeldaVioService.OfflineContentManager.GetDictionaryStatus("en-GB"));
+            Assert.Contains("it-IT", WeldaVioService.OfflineContentManager.OfflineDictionaries);
+            Assert.Equal(OfflineContentManager.DictionaryItemStatus.Offline, WeldaVioService.OfflineContentManager.GetDictionaryStatus("it-IT"));
             Assert.Equal(OfflineContentManager.DictionaryItemStatus.Online, WeldaVioService.OfflineContentManager.GetDictionaryStatus("da-DK"));
         }
 
