@@ -12,7 +12,7 @@ public class ContextMenuButton : ContentControl
         DependencyProperty.Register(name: "CornerRadius",
             propertyType: typeof(int),
             ownerType: typeof(ContextMenuButton),
-            typeMetadata: new PropertyMetadata(null));
+            typeMetadata: new PropertyMetadata(0));
 
 
     /// <summary>

@@ -150,6 +150,22 @@ public class LanguageButton : Control
     }
     #endregion
 
+    #region LanguageButtonLabelContent
+
+    /// <summary>
+    /// The text shown beside the flag, such as the language's short name.
+    /// </summary>
+    public object LanguageButtonLabelContent
+    {
+        get { return GetValue(LanguageButtonLabelContentProperty); }
+        set { SetValue(LanguageButtonLabelContentProperty, value); }
+    }
+
+    public static readonly DependencyProperty LanguageButtonLabelContentProperty =
+        DependencyProperty.Register("LanguageButtonLabelContent", typeof(object), typeof(LanguageButton), new PropertyMetadata(null));
+
+    #endregion
+
     #region IsLoading
 
     public bool IsLoading
