@@ -27,6 +27,16 @@ namespace WeldaVio
 #endif
         public static readonly Version Version = typeof(WeldaVioService).Assembly.GetName().Version;
         public static OfflineContentManager OfflineContentManager { get; private set; }
+        private static readonly System.Collections.Generic.HashSet<IntPtr> _ignoredWindows = new System.Collections.Generic.HashSet<IntPtr>();
+
+        /// <summary>
+        /// Marks one of the program's own windows, so that reading aloud never takes its text.
+        /// </summary>
+        public static void AddWindowToIgnoreList(IntPtr hWnd)
+        {
+            lock (_ignoredWindows)
+                _ignoredWindows.Add(hWnd);
+        }
 
         public readonly bool IS_SOLMERIX;
         public readonly bool IsPortable;
@@ -39,6 +49,8 @@ namespace WeldaVio
         public IConfiguration Configuration { get { return ConfigurationManager.Configuration; } }
         public ApiRequests ApiRequests { get; private set; }
         public NlpManager NlpManager { get; private set; }
+        /// <summary>The signed-in user, kept in the configuration across runs.</summary>
+        public UserInfo UserInfo { get { return Configuration.UserInfo; } }
 
         public WeldaVioService(bool isPortable, bool isSolmerix)
         {

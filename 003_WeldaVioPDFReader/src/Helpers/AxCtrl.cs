@@ -433,9 +433,32 @@ namespace WeldaVio.PDFReader.Helpers
         e_uiLanguageChanged,
         _e_end_,
         /// <summary>
-        /// _last_ stays last, so its value equals the count of members before it.
+        /// Operations and command panes the reader runs or hides; after the events, so the event
+        /// numbers stay as they are.
         /// </summary>
-        _last_
+        cmd_doc_optimize,
+        cc_rotate_pages,
+        cc_extract_page,
+        cc_import_pages,
+        cc_delete_comments,
+        cmdPane_Standard,
+        cmdPane_AdvancedEdit,
+        cmdPane_Comment,
+        cmdPane_FillAndSign,
+        cmdPane_FindText,
+        cmdPane_Forms,
+        cmdPane_Layers,
+        cmdPane_Navigation,
+        cmdPane_Salesforce,
+        cmdPane_Tools,
+        cmdPane_Typewriter,
+        cmdPane_View,
+        /// <summary>
+        /// _last_ stays last, so its value equals the count of members before it; idsCOUNT is
+        /// the same number, the size of SDKWrapper.nIDS.
+        /// </summary>
+        _last_,
+        idsCOUNT = _last_
     }
 
     /// <summary>

@@ -126,6 +126,18 @@ namespace WeldaVio.PDFReader.PDFXC
     /// Converts using the page from SDKWrapper.CurrentPageNumber, which may differ from the page
     /// under the cursor.
     /// </summary>
+    /// <summary>
+    /// The editor's events: a change of the document's modified state is passed on, so that its
+    /// tab shows it.
+    /// </summary>
+    private void OnEvent(object sender, AxPDFXEdit.PXV_ControlEventArgs e)
+    {
+      if (Document != null && e.EventID == _nIds[(int)IDS.e_document_modStateChanged])
+      {
+        _callbacks.OnDocumentModified(new DocumentModifiedEventArgs(Document.CoreDoc.SrcInfo.ActualFileName, Document.Modified));
+      }
+    }
+
     public void MouseXYDown(tagPOINT pt)
     {
       IPXV_PagesLayoutManager manager = Document.ActiveView.PagesView.Layout;

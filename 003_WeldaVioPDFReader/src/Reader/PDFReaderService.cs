@@ -149,6 +149,12 @@ namespace WeldaVio.PDFReader.Reader
             return RunForActiveDocument((document) => ReadToCaret(document, charactersBfore));
         }
 
+        public string ReadAll()
+        {
+            // The whole text in ligature form, as the other pipe reads give it.
+            return RunForActiveDocument((document) => new DocumentTextInfo(SDKWrapper.PxvInst, document.CoreDoc).TextWithLigatures);
+        }
+
         public int GetCursorPosition()
         {
             return RunForActiveDocument((document) => GetCursorPosition(document, CharIndexType.WithLigatures));

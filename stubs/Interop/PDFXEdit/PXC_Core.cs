@@ -12,9 +12,6 @@ namespace PDFXEdit
         bool IsEqual(IPXC_Action pAct);
     }
 
-    /// <summary>Stand-in for the SDK's PDF object variant.</summary>
-    public interface IPXS_PDFVariant { }
-
     /// <summary>Stand-in for the SDK's embedded or external file specification.</summary>
     public interface IPXC_FileSpec { }
 

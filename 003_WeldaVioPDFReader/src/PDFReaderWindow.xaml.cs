@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Interop;
+using Microsoft.Win32;
+using WeldaVio.Helpers;
+using WeldaVio.PDFReader.Dialogs;
+using WeldaVio.PDFReader.Helpers;
+using WeldaVio.PDFReader.OCR;
+using WeldaVio.PDFReader.PDFXC;
+using WeldaVio.PDFReader.Reader;
+using WeldaVio.PDFReader.Resources;
+using WeldaVio.PDFReader.Stamping;
+using WeldaVio.Xaml.Elements;
+using WeldaVio.Xaml.Elements.Dialogs;
+
+namespace WeldaVio.PDFReader
+{
+    /// <summary>
+    /// The PDF reader: a tab per open document, served to the program's readers through
+    /// PDFReaderService for this window's handle.
+    /// </summary>
+    public partial class PDFReaderWindow : Window
+    {
+        private readonly WeldaVioService _service;
+        private readonly PdfCallbacks _callbacks = new PdfCallbacks();
+        private readonly Dictionary<PdfTabItem, PdfDocumentInformation> _documents = new Dictionary<PdfTabItem, PdfDocumentInformation>();
+        private IntPtr _handle;
+
+        public PDFReaderWindow(WeldaVioService service)
+        {
+            InitializeComponent();
+            _service = service;
+            Title = Translations.WeldaVio_PDF_reader;
+            OpenButton.Content = Translations.Open;
+            SaveButton.Content = Translations.Save;
+            SaveAsButton.Content = Translations.Save_as;
+            PrintButton.Content = Translations.Print;
+            RotateButton.Content = Translations.Clockwise;
+            AddNoteButton.Content = Translations.Add_note;
+            OcrButton.Content = Translations.OCR;
+            CloseDocumentButton.Content = Translations.Close_document;
+        }
+
+        private PdfTabItem SelectedTab
+        {
+            get { return Tabs.SelectedItem as PdfTabItem; }
+        }
+
+        private void Window_SourceInitialized(object sender, EventArgs e)
+        {
+            _handle = new WindowInteropHelper(this).Handle;
+            WeldaVioService.AddWindowToIgnoreList(_handle);
+            PDFReaderService.CreateServer(_handle, Tabs);
+        }
+
+        public async void OpenDocument(string filePath, string password)
+        {
+            var open = Tabs.Items.OfType<PdfTabItem>().FirstOrDefault(t => t.DocumentPath == filePath);
+            if (open != null)
+            {
+                Tabs.SetSelectedItem(open);
+                return;
+            }
+
+            try
+            {
+                var docInfo = string.IsNullOrEmpty(password)
+                    ? await SDKWrapper.CreateDocInfo(filePath, wasWrong => AskPassword(filePath, wasWrong), _handle, _callbacks)
+                    : await SDKWrapper.CreateDocInfo(filePath, password, _handle, _callbacks);
+                if (docInfo == null)
+                    return;
+                var tab = new PdfTabItem(docInfo, _callbacks);
+                _documents[tab] = docInfo;
+                tab.CloseTab += (sender, e) => CloseDocument(tab, true);
+                Tabs.Items.Add(tab);
+                Tabs.SetSelectedItem(tab);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogExeption(ex, "Opening " + filePath + " failed.");
+                Dialogs.MessageBox.Show(this, Translations.Problem_with_the_pdf_document, Translations.Error);
+            }
+        }
+
+        /// <summary>Asks for the password; null when the user gives up.</summary>
+        private string AskPassword(string filePath, bool wasWrong)
+        {
+            var dialog = new PasswordDialog(filePath) { Owner = this, HasError = wasWrong };
+            return dialog.ShowDialog() == true ? dialog.Password : null;
+        }
+
+        /// <summary>
+        /// Closes every document; with askToSave, each modified one is offered for saving first.
+        /// False when the user cancels, and the documents after it stay open.
+        /// </summary>
+        public bool CloseDocuments(bool askToSave)
+        {
+            foreach (var tab in Tabs.Items.OfType<PdfTabItem>().ToList())
+            {
+                if (!CloseDocument(tab, askToSave))
+                    return false;
+            }
+            return true;
+        }
+
+        private bool CloseDocument(PdfTabItem tab, bool askToSave)
+        {
+            if (askToSave && tab.IsModified)
+            {
+                var dialog = new SaveDialog { Owner = this, Title = Translations.Save_before_quit, DocumentName = Path.GetFileName(tab.DocumentPath), AllowCancel = true };
+                dialog.ShowDialog();
+                if (dialog.SaveState == SaveStates.Cancel)
+                    return false;
+                if (dialog.SaveState == SaveStates.Save)
+                    SDKWrapper.Save(tab.DocumentPath);
+            }
+
+            tab.Close();
+            _documents.Remove(tab);
+            Tabs.Items.Remove(tab);
+            Tabs.SetSelectedItem(Tabs.Items.OfType<PdfTabItem>().LastOrDefault());
+            return true;
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = !CloseDocuments(true);
+            if (!e.Cancel)
+                PDFReaderService.CloseServer(_handle);
+        }
+
+        private void Open_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new OpenFileDialog { Filter = Translations.PDF_files + "|*.pdf" };
+            if (dialog.ShowDialog(this) == true)
+                OpenDocument(dialog.FileName, null);
+        }
+
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                SDKWrapper.Save(SelectedTab.DocumentPath);
+        }
+
+        private void SaveAs_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab == null)
+                return;
+            var dialog = new SaveFileDialog { Filter = Translations.PDF_files + "|*.pdf", FileName = Path.GetFileName(SelectedTab.DocumentPath) };
+            if (dialog.ShowDialog(this) == true)
+                SDKWrapper.Save(SelectedTab.DocumentPath, dialog.FileName);
+        }
+
+        private void Print_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                SDKWrapper.ExecuteCmd(SelectedTab.DocumentRenderer.Document, Commands.Print);
+        }
+
+        private void ZoomIn_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                SDKWrapper.ZoomIn(SelectedTab.DocumentRenderer.Document);
+        }
+
+        private void ZoomOut_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                SDKWrapper.ZoomOut(SelectedTab.DocumentRenderer.Document);
+        }
+
+        private void Rotate_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                SDKWrapper.RotateCurrentPage(SelectedTab.DocumentRenderer.Document, RotateDirection.Clockwise);
+        }
+
+        /// <summary>A text note on the current page, edited in a stamp view.</summary>
+        private void AddNote_Click(object sender, RoutedEventArgs e)
+        {
+            var tab = SelectedTab;
+            if (tab == null)
+                return;
+            var stamp = new Stamp { Text = "", Page = SDKWrapper.CurrentPageNumber(tab.DocumentPath) + 1, X = 72, Y = 72, Width = 200, Height = 40, FontSize = 12 };
+            var stampView = new StampView(tab.DocumentPath, _callbacks, stamp, SDKWrapper.Pagesview(tab.DocumentPath)) { Owner = this };
+            stampView.Show();
+            stampView.FocusContent();
+        }
+
+        private async void Ocr_Click(object sender, RoutedEventArgs e)
+        {
+            var tab = SelectedTab;
+            if (tab == null)
+                return;
+            var docInfo = _documents[tab];
+            int pageCount = SDKWrapper.TotalPages(tab.DocumentPath);
+            var dialog = new OcrDialog(_service, Path.GetFileName(tab.DocumentPath), pageCount) { Owner = this };
+            if (dialog.ShowDialog() != true)
+                return;
+
+            HashSet<int> pages;
+            if (dialog.PageRangeType == PageRangeType.All)
+                pages = new HashSet<int>(Enumerable.Range(1, pageCount));
+            else if (dialog.PageRangeType == PageRangeType.Current)
+                pages = new HashSet<int> { SDKWrapper.CurrentPageNumber(tab.DocumentPath) + 1 };
+            else
+                pages = new HashSet<int>(Enumerable.Range(dialog.FromPage, dialog.ToPage - dialog.FromPage + 1));
+
+            var worker = new OcrWorker(_service, docInfo);
+            var progress = new OcrProgressDialog(Path.GetFileName(tab.DocumentPath)) { Owner = this };
+            worker.ProgressChanged += (s, args) => Dispatcher.BeginInvoke(new Action(() => progress.UpdateProgress(args.OcrStatus.ToString(), args.ProgressValue)));
+            progress.Closed += (s, args) => worker.CancelOcr();
+            progress.Show();
+            try
+            {
+                await worker.RunOcr(tab.DocumentPath, dialog.OcrLanguage, pages);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogExeption(ex, "OCR failed.");
+                Dialogs.MessageBox.Show(this, string.Format(Translations.Unexpected_error_with_code, ex.Message), Translations.Error);
+            }
+            progress.Close();
+        }
+
+        private void CloseDocument_Click(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTab != null)
+                CloseDocument(SelectedTab, true);
+        }
+    }
+}
