@@ -1,13 +1,8 @@
 using WeldaVio.Core;
 using WeldaVio.Exceptions;
 using WeldaVio.Extensions;
-using WeldaVio.FileSystem;
-using WeldaVio.FileSystem.Settings;
-using WeldaVio.Languages;
 using WeldaVio.OfflineContent;
 using WeldaVio.Resources;
-using WeldaVio.RestApis;
-using WeldaVio.Session;
 using WeldaVio.Xaml.Elements;
 using System;
 using System.Collections.Generic;

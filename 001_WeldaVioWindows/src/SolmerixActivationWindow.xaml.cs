@@ -5,8 +5,6 @@ using System.Net;
 using System.Threading;
 using System.Windows;
 using WeldaVio.Resources;
-using WeldaVio.RestApis;
-using WeldaVio.Session;
 using WeldaVio.Xaml.Elements;
 using System.Windows.Controls;
 using System.Windows.Input;

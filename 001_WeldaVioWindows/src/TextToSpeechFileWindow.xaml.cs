@@ -10,6 +10,7 @@ using WeldaVio.Interop;
 using WeldaVio.GarveTec_API;
 using WeldaVio.Resources;
 using WeldaVio.TTS;
+using CodecEnum = WeldaVio.TTS.Codec;
 
 // ReSharper disable once CheckNamespace
 namespace WeldaVio.Windows
@@ -238,7 +239,7 @@ namespace WeldaVio.Windows
             {
                 var fbd = new FolderBrowserDialog();
                 var result = fbd.ShowDialog(window);
-                if (result == DialogResult.OK || result == DialogResult.Yes)
+                if (result == System.Windows.Forms.DialogResult.OK || result == System.Windows.Forms.DialogResult.Yes)
                 {
                     folderPath = fbd.SelectedPath;
                 }

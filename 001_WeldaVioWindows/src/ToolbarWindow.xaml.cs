@@ -18,7 +18,6 @@ using WeldaVio.Readers;
 using WeldaVio.Xaml.Elements;
 using System.Windows.Forms;
 using Form = System.Windows.Forms.Form;
-using Microsoft.Runtime.CompilerServices;
 
 namespace WeldaVio.Windows
 {

@@ -128,9 +128,8 @@ namespace WeldaVio.Tests
         [Fact]
         public void OcrOfAFileAndOfAPdfWithTheQuota()
         {
-            TestService.Login();
-            TestService.Server.AddAccount("tester", "tester-password", "Test User", "tester@example.org");
-            TestService.Login();
+            TestService.Server.AddAccount("scanner", "scanner-password", "Scan User", "scanner@example.org");
+            _api.Login("scanner", "scanner-password");
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
             var image = Path.Combine(folder, "scan.png");
             File.WriteAllBytes(image, new byte[] { 0x89, 0x50, 0x4E, 0x47 });

@@ -97,23 +97,35 @@ namespace WeldaVio.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => info.DocumentPositionToCharIndex(2, 0, 0));
         }
 
-        [Fact]
-        public void CopyOfAPdfKeepsItsPages()
+        /// <summary>Writes a PDF of the given pages, encrypted when a password is given.</summary>
+        internal static string WritePdf(string name, int pages, string password = null)
         {
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pdf");
             Directory.CreateDirectory(folder);
-            var input = Path.Combine(folder, "in.pdf");
-            var output = Path.Combine(folder, "out.pdf");
-            using (var stream = new FileStream(input, FileMode.Create))
+            var path = Path.Combine(folder, name);
+            using (var stream = new FileStream(path, FileMode.Create))
             using (var document = new Document())
             {
-                PdfWriter.GetInstance(document, stream);
+                var writer = PdfWriter.GetInstance(document, stream);
+                if (password != null)
+                    writer.SetEncryption(System.Text.Encoding.UTF8.GetBytes(password), System.Text.Encoding.UTF8.GetBytes(password + "-owner"), PdfWriter.AllowPrinting, PdfWriter.STRENGTH128BITS);
                 document.Open();
-                document.Add(new Paragraph("One"));
-                document.NewPage();
-                document.Add(new Paragraph("Two"));
+                for (int page = 1; page <= pages; page++)
+                {
+                    if (page > 1)
+                        document.NewPage();
+                    document.Add(new Paragraph("Page " + page));
+                }
                 document.Close();
             }
+            return path;
+        }
+
+        [Fact]
+        public void CopyOfAPdfKeepsItsPages()
+        {
+            var input = WritePdf("in.pdf", 2);
+            var output = Path.Combine(Path.GetDirectoryName(input), "out.pdf");
 
             Assert.True(iJalneTroer.IsOCGValid(input));
             iJalneTroer.CopyPdf(input, output);

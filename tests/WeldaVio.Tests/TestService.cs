@@ -22,6 +22,7 @@ namespace WeldaVio.Tests
                 var data = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data");
                 if (Directory.Exists(data))
                     Directory.Delete(data, true);
+                File.Delete(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "settings.json"));
 
                 Server = new StubServer();
                 int port = Server.Start(0);

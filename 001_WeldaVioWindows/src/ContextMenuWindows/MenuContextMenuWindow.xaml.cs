@@ -207,7 +207,7 @@ namespace WeldaVio.Windows.ContextMenuWindows
                     // hidden, and nothing happens if a reader refuses to close.
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        App.Current.Shutdown();
+                        Application.Current.Shutdown();
                     }));
                 }
             });

@@ -24,6 +24,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
+using ConfigurationManager = WeldaVio.Core.ConfigurationManager;
 
 namespace WeldaVio
 {
@@ -123,7 +124,7 @@ namespace WeldaVio
                 _splashWindow = new SplashWindow();
                 _splashWindow.SetMessage(Translations.Starting);
                 _splashWindow.Show();
-            }));
+            }), ApartmentState.STA);
             Logger.Log("SplashWindow opened.");
 
             /*----------------------------/
@@ -227,7 +228,7 @@ namespace WeldaVio
             _predictionsWindowThread = ThreadFactory.StartNewWithDispatcherBackground("PredictionsWindow", new Action(() =>
             {
                 _predictionsWindow = new PredictionsWindow(_service);
-            }));
+            }), ApartmentState.STA);
 
             // Register events
             _service.LoggedIn += _weldaVioService_LoggedIn;
