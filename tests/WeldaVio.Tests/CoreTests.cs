@@ -60,15 +60,21 @@ namespace WeldaVio.Tests
     [Collection("Service")]
     public class OfflineContentTests
     {
-        [Fact]
-        public void DictionaryLaidOutOnDiskIsOfflineAndAMissingOneOnline()
+        /// <summary>A downloaded dictionary of the given version, as its zip unpacks.</summary>
+        private static void LayOutDictionary(string language, int version)
         {
             TestService.Create();
-            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "it-IT");
+            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, language);
             Directory.CreateDirectory(folder);
             foreach (var file in new[] { "1grams.dat", "2grams.dat", "3grams.dat", "abbreviations.txt", "constants.dat", "dictionary.dat", "lower-dictionary.dat" })
                 File.WriteAllText(Path.Combine(folder, file), "");
-            File.WriteAllText(Path.Combine(folder, "version.txt"), OfflineContentHelper.DictionaryVersion.ToString());
+            File.WriteAllText(Path.Combine(folder, "version.txt"), version.ToString());
+        }
+
+        [Fact]
+        public void DictionaryLaidOutOnDiskIsOfflineAndAMissingOneOnline()
+        {
+            LayOutDictionary("it-IT", OfflineContentHelper.DictionaryVersion);
             var missing = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "da-DK");
             if (Directory.Exists(missing))
                 Directory.Delete(missing, true);
@@ -83,12 +89,7 @@ namespace WeldaVio.Tests
         [Fact]
         public void OutdatedDictionaryIsDeprecated()
         {
-            TestService.Create();
-            var folder = Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "nl-NL");
-            Directory.CreateDirectory(folder);
-            foreach (var file in new[] { "1grams.dat", "2grams.dat", "3grams.dat", "abbreviations.txt", "constants.dat", "dictionary.dat", "lower-dictionary.dat" })
-                File.WriteAllText(Path.Combine(folder, file), "");
-            File.WriteAllText(Path.Combine(folder, "version.txt"), "1");
+            LayOutDictionary("nl-NL", 1);
 
             WeldaVioService.OfflineContentManager.UpdateOfflineContent();
 
