@@ -32,8 +32,9 @@ namespace WeldaVio.Helpers
     }
 
     /// <summary>
-    /// Follows the element under the mouse through AutomationHelper: each change raises
-    /// ElementChanged, and an element with readable text raises Reading with its text and place.
+    /// Follows the element under the mouse (and each tooltip that opens) through AutomationHelper:
+    /// each change raises ElementChanged, and an element with readable text raises Reading with
+    /// its text and place.
     /// </summary>
     public class ScreenReader
     {
@@ -48,6 +49,7 @@ namespace WeldaVio.Helpers
                 return;
             IsEnabled = true;
             AutomationHelper.AutomationElementChanged += AutomationHelper_AutomationElementChanged;
+            AutomationHelper.ToolTipOpened += AutomationHelper_AutomationElementChanged;
             AutomationHelper.EnableEvents();
         }
 
@@ -57,6 +59,7 @@ namespace WeldaVio.Helpers
                 return;
             IsEnabled = false;
             AutomationHelper.AutomationElementChanged -= AutomationHelper_AutomationElementChanged;
+            AutomationHelper.ToolTipOpened -= AutomationHelper_AutomationElementChanged;
             AutomationHelper.DisableEvents();
         }
 
