@@ -32,7 +32,7 @@ namespace WeldaVio
 #endif
         public static readonly Version Version = typeof(WeldaVioService).Assembly.GetName().Version;
         public static OfflineContentManager OfflineContentManager { get; private set; }
-        private static readonly System.Collections.Generic.HashSet<IntPtr> _ignoredWindows = new System.Collections.Generic.HashSet<IntPtr>();
+        private static readonly HashSet<IntPtr> _ignoredWindows = new HashSet<IntPtr>();
 
         /// <summary>
         /// Marks one of the program's own windows, so that reading aloud never takes its text.
@@ -340,20 +340,27 @@ namespace WeldaVio
         /// <summary>Profiles whose language has no word prediction (no prediction dictionary).</summary>
         public List<string> NoWordPredictionLanguages
         {
-            get { return OfflineContentManager.Languages.Keys.Concat(new[] { "ar-EG" }).Where(l => !OfflineContentHelper.IsValidDictionary(l)).ToList(); }
+            get { return _noWordPredictionLanguages; }
         }
+
+        private static readonly List<string> _noWordPredictionLanguages =
+            OfflineContentManager.Languages.Keys.Concat(new[] { "ar-EG" }).Where(l => !OfflineContentHelper.IsValidDictionary(l)).ToList();
 
         /// <summary>Profiles whose voices have the letter sounds embedded in the program.</summary>
         public List<string> ReadLetterLanguages
         {
-            get
-            {
-                const string prefix = "WeldaVio.Resources.Sound_files.";
-                var voices = typeof(WeldaVioService).Assembly.GetManifestResourceNames()
-                    .Where(n => n.StartsWith(prefix))
-                    .Select(n => n.Substring(prefix.Length).Split('.')[0]);
-                return OfflineContentManager.Languages.Where(l => l.Value.Intersect(voices).Any()).Select(l => l.Key).ToList();
-            }
+            get { return _readLetterLanguages; }
+        }
+
+        private static readonly List<string> _readLetterLanguages = FindReadLetterLanguages();
+
+        private static List<string> FindReadLetterLanguages()
+        {
+            const string prefix = "WeldaVio.Resources.Sound_files.";
+            var voices = typeof(WeldaVioService).Assembly.GetManifestResourceNames()
+                .Where(n => n.StartsWith(prefix))
+                .Select(n => n.Substring(prefix.Length).Split('.')[0]);
+            return OfflineContentManager.Languages.Where(l => l.Value.Intersect(voices).Any()).Select(l => l.Key).ToList();
         }
 
         #endregion
