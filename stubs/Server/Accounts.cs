@@ -71,9 +71,7 @@ namespace WeldaVio.Stubs.Server
                     Account account;
                     if (!_accounts.TryGetValue((string)p["username"] ?? "", out account) || account.Password != (string)p["password"])
                         return Error("USER_LOGIN_FAILED");
-                    string sessionId = Guid.NewGuid().ToString("N");
-                    _sessions[sessionId] = new Session { Account = account };
-                    return Success(new JObject { { "sessionId", sessionId }, { "user", UserJson(account) } });
+                    return Success(NewSession(account));
                 case "solmerixLogin":
                     return Error("API_KEY_INVALID");
                 case "logout":
@@ -103,6 +101,26 @@ namespace WeldaVio.Stubs.Server
                 default:
                     return Error("ACTION_UNKNOWN");
             }
+        }
+
+        /// <summary>A new session of the account, as a sign-in answers it.</summary>
+        private JObject NewSession(Account account)
+        {
+            string sessionId = Guid.NewGuid().ToString("N");
+            _sessions[sessionId] = new Session { Account = account };
+            return new JObject { { "sessionId", sessionId }, { "user", UserJson(account) } };
+        }
+
+        /// <summary>
+        /// The page a third-party sign-in ends on: the result as URL-escaped JSON, a new session
+        /// of the test account for a provider the service knows, an error code for any other.
+        /// </summary>
+        private byte[] OpenIdLoginPage(string provider)
+        {
+            var result = new[] { "Google", "SolleriaFeide", "SolleriaMicrosoft" }.Contains(provider)
+                ? Success(NewSession(_accounts["tester"]))
+                : Error("USER_OPENID_PROVIDER_INVALID");
+            return System.Text.Encoding.UTF8.GetBytes(Uri.EscapeDataString(result.ToString(Newtonsoft.Json.Formatting.None)));
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the WeldaVio web service: speech, OCR, offline content and the pages it links
 // to. Speech is silent MP3 with one mark per word of the text; OCR jobs move through their
-// states and hand back a PDF (recognition itself is not rebuilt); offline-content downloads are
-// zips built from small files, with their size on HEAD and ranges honoured on GET.
+// states and hand back a PDF, a .docx or text (recognition itself is not rebuilt);
+// offline-content downloads are zips built from small files under the names the program looks
+// for (their content is no dictionary or voice), with their size on HEAD and ranges honoured on GET.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
+using WeldaVio.OfflineContent;
 
 namespace WeldaVio.Stubs.Server
 {
@@ -50,7 +52,7 @@ namespace WeldaVio.Stubs.Server
             int rate = (int?)p["prosodyRate"] ?? 100;
             float wordSeconds = 0.3f * 100 / Math.Max(rate, 1);
             var marks = new JArray();
-            var matches = Regex.Matches(text, @"\S+");
+            var matches = Regex.Matches(text, @"\w+(?:['’-]\w+)*");
             for (int i = 0; i < matches.Count; i++)
                 marks.Add(new JObject { { "textIndex", matches[i].Index }, { "textLength", matches[i].Length }, { "audioTime", i * wordSeconds }, { "audioDuration", wordSeconds } });
 
@@ -89,8 +91,8 @@ namespace WeldaVio.Stubs.Server
                 case "ocrPdf":
                     if (call.File == null)
                         return Error("OCR_FILE_NOT_SET");
-                    string extension = Path.GetExtension(call.FileName ?? "").ToLowerInvariant();
-                    if (!new[] { ".pdf", ".png", ".jpg", ".jpeg", ".tif", ".tiff", ".bmp", ".gif" }.Contains(extension) || (call.Action == "ocrPdf" && extension != ".pdf"))
+                    bool isPdf = Starts(call.File, Encoding.ASCII.GetBytes("%PDF-"));
+                    if (call.Action == "ocrPdf" ? !isPdf : !isPdf && !ImageStarts.Any(start => Starts(call.File, start)))
                         return Error("OCR_FILE_TYPE_INVALID");
                     if (call.Account.OcrUsed >= call.Account.OcrTotal)
                         return Error("OCR_NO_REQUESTS_LEFT");
@@ -100,7 +102,7 @@ namespace WeldaVio.Stubs.Server
                     string format = call.Action == "ocrPdf" ? "pdf" : (string)p["exportFormat"];
                     string recognized = "Recognized text of " + call.FileName;
                     job = new OcrJob { Account = call.Account, Step = call.Action == "ocrFile" ? OcrStates.Length - 1 : 0 };
-                    if (call.Action == "ocrPdf" && Encoding.ASCII.GetString(call.File, 0, Math.Min(5, call.File.Length)) == "%PDF-")
+                    if (call.Action == "ocrPdf")
                     {
                         job.Result = call.File;
                         job.ContentType = "application/pdf";
@@ -109,6 +111,11 @@ namespace WeldaVio.Stubs.Server
                     {
                         job.Result = Pdf(recognized);
                         job.ContentType = "application/pdf";
+                    }
+                    else if (format == "word")
+                    {
+                        job.Result = Docx(recognized);
+                        job.ContentType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
                     }
                     else
                     {
@@ -145,6 +152,41 @@ namespace WeldaVio.Stubs.Server
                     return Success(true);
                 default:
                     return Error("ACTION_UNKNOWN");
+            }
+        }
+
+        /// <summary>
+        /// How the image files the OCR window offers begin: PNG, JPEG, GIF, BMP, TIFF (both byte
+        /// orders), PCX, DCX, JPEG 2000 (file and code stream), DjVu and JBIG2.
+        /// </summary>
+        private static readonly byte[][] ImageStarts =
+        {
+            new byte[] { 0x89, 0x50, 0x4E, 0x47 }, new byte[] { 0xFF, 0xD8, 0xFF }, new byte[] { 0x47, 0x49, 0x46, 0x38 },
+            new byte[] { 0x42, 0x4D }, new byte[] { 0x49, 0x49, 0x2A, 0x00 }, new byte[] { 0x4D, 0x4D, 0x00, 0x2A },
+            new byte[] { 0x0A }, new byte[] { 0xB1, 0x68, 0xDE, 0x3A }, new byte[] { 0x00, 0x00, 0x00, 0x0C, 0x6A, 0x50, 0x20, 0x20 },
+            new byte[] { 0xFF, 0x4F, 0xFF, 0x51 }, new byte[] { 0x41, 0x54, 0x26, 0x54 }, new byte[] { 0x97, 0x4A, 0x42, 0x32 }
+        };
+
+        private static bool Starts(byte[] file, byte[] start)
+        {
+            return file.Length >= start.Length && file.Take(start.Length).SequenceEqual(start);
+        }
+
+        /// <summary>A .docx whose one paragraph holds the given text.</summary>
+        public static byte[] Docx(string text)
+        {
+            using (var zip = new ZipFile())
+            using (var output = new MemoryStream())
+            {
+                zip.AddEntry("[Content_Types].xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">" +
+                    "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>" +
+                    "<Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/></Types>");
+                zip.AddEntry("_rels/.rels", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
+                    "<Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"word/document.xml\"/></Relationships>");
+                zip.AddEntry("word/document.xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\">" +
+                    "<w:body><w:p><w:r><w:t xml:space=\"preserve\">" + WebUtility.HtmlEncode(text) + "</w:t></w:r></w:p></w:body></w:document>");
+                zip.Save(output);
+                return output.ToArray();
             }
         }
 
@@ -198,7 +240,7 @@ namespace WeldaVio.Stubs.Server
             else if (path.StartsWith("/dictionary/page/"))
                 file = Encoding.UTF8.GetBytes("<html><body><h1>" + WebUtility.HtmlEncode(Uri.UnescapeDataString(path.Substring(path.LastIndexOf('/') + 1))) + "</h1></body></html>");
             else if (path.StartsWith("/user/openIdLogin"))
-                file = Encoding.UTF8.GetBytes("<html><body>Sign-in is not available from the stand-in.</body></html>");
+                file = OpenIdLoginPage(call.Request.QueryString["provider"]);
             else if (path.EndsWith("/get.php"))
             {
                 file = OfflineContent(call.Request.QueryString);
@@ -249,7 +291,14 @@ namespace WeldaVio.Stubs.Server
             else if (type == "generalDictionary")
                 files = new[] { "index.db", "dictionary.dat" };
             else if (type == "voice")
-                files = new[] { "vox/" + file + ".vox" };
+            {
+                // The voice whose download name was asked for, and the files the program checks.
+                string voice = OfflineContentManager.Languages.Values.SelectMany(voices => voices)
+                    .FirstOrDefault(name => OfflineContentHelper.GetVoiceDownloadUrl(name).Contains("&file=" + Uri.EscapeDataString(file) + "&"));
+                if (voice == null)
+                    return null;
+                files = new[] { OfflineContentHelper.GetVoiceLangFilename(voice), "vox/" + OfflineContentHelper.GetVoiceVoxFilename(voice), OfflineContentHelper.VoiceDllSubFolder + "/" + OfflineContentHelper.GetVoiceDllFilename(voice) };
+            }
             else
                 return null;
 

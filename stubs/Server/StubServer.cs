@@ -25,11 +25,11 @@ namespace WeldaVio.Stubs.Server
         public string LatestVersion { get; set; } = "1.0.0";
 
         /// <summary>
-        /// Listens on the port of all addresses; port 0 takes a free one. Returns the port.
+        /// Listens on the port of the loopback address; port 0 takes a free one. Returns the port.
         /// </summary>
         public int Start(int port)
         {
-            _listener = new TcpListener(IPAddress.Any, port);
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             new Thread(Listen) { IsBackground = true, Name = "StubServer" }.Start();
             return ((IPEndPoint)_listener.LocalEndpoint).Port;

@@ -115,23 +115,24 @@ namespace WeldaVio.Tests
         public void SpeechHasOneMarkPerWordAndIsCached()
         {
             TestService.Login();
-            var first = (UriTTSResult)_api.Synthesize("en_gb_amy", "Hello big world", 100, true);
+            var first = (UriTTSResult)_api.Synthesize("en_gb_amy", "Hello, big world,", 100, true);
 
             Assert.Equal(new[] { "Hello", "big", "world" }, first.Marks.Select(m => first.Text.Substring(m.TextIndex, m.TextLength)));
             Assert.True(first.Marks[1].AudioTime > first.Marks[0].AudioTime);
-            var second = (UriTTSResult)_api.Synthesize("en_gb_amy", "Hello big world", 100, true);
+            var second = (UriTTSResult)_api.Synthesize("en_gb_amy", "Hello, big world,", 100, true);
             Assert.Equal(first.Uri, second.Uri);
 
             Assert.Throws<TextLengthExceededTTSException>(() => _api.Synthesize("en_gb_amy", new string('a', 2000), 100, true));
         }
 
         [Fact]
-        public void OcrOfAFileAndOfAPdfWithTheQuota()
+        public void OcrOfAFileByItsContentAndOfAPdfWithTheQuota()
         {
             TestService.Server.AddAccount("scanner", "scanner-password", "Scan User", "scanner@example.org");
             _api.Login("scanner", "scanner-password");
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
-            var image = Path.Combine(folder, "scan.png");
+            // The screen-area reader uploads its PNG under a temporary file's name.
+            var image = Path.Combine(folder, "scan.tmp");
             File.WriteAllBytes(image, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
             var output = Path.Combine(folder, "scan.pdf");
 
@@ -151,7 +152,11 @@ namespace WeldaVio.Tests
             var quota = _api.GetUserOCRRequests();
             Assert.Equal(2, quota.Used);
             Assert.Equal(3, quota.Total);
-            _api.OCRForSingleFile("en-GB", image, output, "text", OCRProvider.Google);
+            var word = Path.Combine(folder, "scan.docx");
+            _api.OCRForSingleFile("en-GB", image, word, "word", OCRProvider.Google);
+            using (var docx = Ionic.Zip.ZipFile.Read(word))
+            using (var document = new StreamReader(docx["word/document.xml"].OpenReader()))
+                Assert.Contains("Recognized text of scan.tmp", document.ReadToEnd());
             Assert.Throws<Exception>(() => _api.OCRForSingleFile("en-GB", image, output, "text", OCRProvider.Google));
         }
 

@@ -44,6 +44,26 @@ namespace WeldaVio.Tests
         }
 
         [Fact]
+        public void ThirdPartySignInPageSignsInTheUserWhoseLicenceIsNotGranted()
+        {
+            // The page the embedded browser ends on, fetched as the browser would.
+            var page = new System.Net.WebClient().DownloadString(_service.GetThirdPartyLoginUrl(ThirdPartyLoginProvider.Google));
+            UserEventArgs loggedIn = null;
+            EventHandler<UserEventArgs> handler = (sender, e) => loggedIn = e;
+            _service.LoggedIn += handler;
+            try
+            {
+                Assert.True(_service.LoginFromThirdPartyServices(Newtonsoft.Json.Linq.JObject.Parse(Uri.UnescapeDataString(page))));
+                Assert.Equal("tester", loggedIn.UserInfo.Username);
+                Assert.True(loggedIn.UserInfo.AWLicenseInfo.Expired);
+            }
+            finally
+            {
+                _service.LoggedIn -= handler;
+            }
+        }
+
+        [Fact]
         public void LogoutRaisesLoggedOutAndAutoLoginThenFindsNoSession()
         {
             SignIn();
