@@ -301,7 +301,7 @@ namespace WeldaVio.Windows
 
             // Set a new file path
             _inputFileBaseName = Path.GetFileNameWithoutExtension(fileName); //without extension
-            _inputFilePath = _ocrDirectory + _inputFileBaseName + _inputFileExtension; //with extension
+            _inputFilePath = Path.Combine(_ocrDirectory, _inputFileBaseName + _inputFileExtension); //with extension
 
             // Copy input files to new file path
             if (!File.Exists(_inputFilePath))

@@ -54,8 +54,8 @@ namespace WeldaVio
         public IConfiguration Configuration { get { return ConfigurationManager.Configuration; } }
         public ApiRequests ApiRequests { get; private set; }
         public NlpManager NlpManager { get; private set; }
-        /// <summary>The signed-in user, kept in the configuration across runs.</summary>
-        public UserInfo UserInfo { get { return Configuration.UserInfo; } }
+        /// <summary>The signed-in user, kept in the configuration across runs; an EmptyUserInfo when nobody is.</summary>
+        public UserInfo UserInfo { get { return Configuration.UserInfo ?? new EmptyUserInfo(); } }
         public bool HasInternetConnection { get; private set; } = true;
 
         public event EventHandler<UserEventArgs> LoggedIn;
@@ -79,16 +79,23 @@ namespace WeldaVio
 
             ApiRequests = new ApiRequests();
             ApiRequests.OnConnectionError += (sender, e) => UpdateInternetConnectionStatus(false);
-            ApiRequests.OnInvalidSessionIdError += (sender, e) => InvalidSessionIdError?.Invoke(this, EventArgs.Empty);
+            ApiRequests.OnInvalidSessionIdError += (sender, e) =>
+            {
+                // The session has run out for good: the user is signed out, then told why.
+                Configuration.SessionId = "";
+                Logout();
+                InvalidSessionIdError?.Invoke(this, EventArgs.Empty);
+            };
             NlpManager = new NlpManager(this);
             OfflineContentManager = new OfflineContentManager(this, DATA_DIRECTORY);
+            OfflineContentManager.OnConnectionError += (sender, e) => UpdateInternetConnectionStatus(false);
         }
 
         #region Session
 
         public bool IsLoggedIn
         {
-            get { return UserInfo != null && !(UserInfo is EmptyUserInfo) && !string.IsNullOrEmpty(Configuration.SessionId); }
+            get { return !(UserInfo is EmptyUserInfo) && !string.IsNullOrEmpty(Configuration.SessionId); }
         }
 
         private void OnLoggedIn(UserInfo userInfo)
@@ -370,7 +377,7 @@ namespace WeldaVio
         /// <summary>Fetches the user's OCR quota into UserInfo.</summary>
         public void GetOCRRequests()
         {
-            var userInfo = UserInfo;
+            var userInfo = Configuration.UserInfo;
             var requests = ApiRequests.GetUserOCRRequests();
             if (userInfo == null || requests == null)
                 return;
@@ -400,19 +407,30 @@ namespace WeldaVio
             return new Uri(url);
         }
 
-        /// <summary>The text spoken in the current profile's voice and speed.</summary>
+        /// <summary>
+        /// The text spoken in the current profile's voice and speed: by the offline engine when the
+        /// voice is downloaded, as TTSPlayer chooses, else by the web service.
+        /// </summary>
         public TTSResult Synthesize(string text)
         {
-            return ApiRequests.Synthesize(Profile.ReaderVoice, text, Profile.ProsodyRate, true);
+            string voice = Profile.ReaderVoice;
+            if (OfflineContentManager.OfflineVoices.Contains(voice))
+            {
+                string voiceFolder = Path.Combine(OfflineContentManager.VoicesFolder, voice);
+                return new TTS.IvonaApi().Synthesize(voice, Path.Combine(voiceFolder, OfflineContentHelper.VoiceDllSubFolder, OfflineContentHelper.GetVoiceDllFilename(voice)),
+                    Path.Combine(voiceFolder, OfflineContentHelper.GetVoiceVoxFilename(voice)), text, Profile.ProsodyRate);
+            }
+            return ApiRequests.Synthesize(voice, text, Profile.ProsodyRate, true);
         }
 
         #endregion
 
         #region Connection and life cycle
 
-        /// <summary>True when the web service answers at all.</summary>
+        /// <summary>True when the web service answers at all; kept as the connection status.</summary>
         public bool GetInternetConnectionStatus()
         {
+            bool hasInternetConnection = true;
             try
             {
                 var request = WebRequestFactory.CreateWebRequest(WELDAVIO_SCHEME + "://services." + WELDAVIO_HOST + "/");
@@ -421,12 +439,13 @@ namespace WeldaVio
                 using (request.GetResponse())
                 {
                 }
-                return true;
             }
             catch (WebException ex)
             {
-                return ex.Response != null;
+                hasInternetConnection = ex.Response != null;
             }
+            UpdateInternetConnectionStatus(hasInternetConnection);
+            return hasInternetConnection;
         }
 
         public void UpdateInternetConnectionStatus(bool hasInternetConnection)
@@ -439,7 +458,7 @@ namespace WeldaVio
 
         public void Reconnect()
         {
-            UpdateInternetConnectionStatus(GetInternetConnectionStatus());
+            GetInternetConnectionStatus();
         }
 
         /// <summary>

@@ -25,8 +25,8 @@ namespace WeldaVio.Tests
             var input = PdfReaderTests.WritePdf("three.pdf", 3, "secret");
             var folder = Path.Combine(Path.GetDirectoryName(input), "pages");
 
-            // iText copies pages only when the document is opened with its owner password.
-            var files = PDFHelper.ExtractPages(input, "secret-owner", folder);
+            // The OCR window has the user password.
+            var files = PDFHelper.ExtractPages(input, "secret", folder);
 
             Assert.Equal(3, files.Count);
             foreach (var file in files)

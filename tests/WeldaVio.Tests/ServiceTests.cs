@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using WeldaVio.Core;
+using WeldaVio.Exceptions;
 using WeldaVio.GarveTec_API;
 using WeldaVio.Helpers;
 using Xunit;
@@ -61,6 +62,32 @@ namespace WeldaVio.Tests
             {
                 _service.LoggedIn -= handler;
             }
+        }
+
+        [Fact]
+        public void SessionTheServiceEndedSignsOutBeforeTellingWhy()
+        {
+            SignIn();
+            var events = new System.Collections.Generic.List<string>();
+            EventHandler<EventArgs> loggedOut = (sender, e) => events.Add("LoggedOut");
+            EventHandler<EventArgs> invalid = (sender, e) => events.Add("InvalidSessionIdError");
+            _service.LoggedOut += loggedOut;
+            _service.InvalidSessionIdError += invalid;
+            try
+            {
+                // The service ends the session, which the program still holds and cannot extend.
+                _service.ApiRequests.Logout();
+                Assert.Throws<InvalidSessionIdException>(() => _service.GetOCRRequests());
+            }
+            finally
+            {
+                _service.LoggedOut -= loggedOut;
+                _service.InvalidSessionIdError -= invalid;
+            }
+
+            Assert.Equal(new[] { "LoggedOut", "InvalidSessionIdError" }, events);
+            Assert.Equal("", ConfigurationManager.Configuration.SessionId);
+            Assert.IsType<EmptyUserInfo>(_service.UserInfo);
         }
 
         [Fact]
@@ -129,12 +156,25 @@ namespace WeldaVio.Tests
         }
 
         [Fact]
-        public void ConnectionStatusChangeRaisesItsEvent()
+        public void ConnectionCheckKeepsItsAnswerAndAChangeRaisesItsEvent()
         {
             int raised = 0;
             EventHandler<EventArgs> handler = (sender, e) => raised++;
             _service.InternetConnectionStatusChanged += handler;
-            _service.UpdateInternetConnectionStatus(false);
+            var proxy = System.Net.WebRequest.DefaultWebProxy;
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port);
+            closed.Stop();
+            try
+            {
+                // Starting without a connection.
+                Assert.False(_service.GetInternetConnectionStatus());
+            }
+            finally
+            {
+                System.Net.WebRequest.DefaultWebProxy = proxy;
+            }
             _service.UpdateInternetConnectionStatus(false);
             Assert.False(_service.HasInternetConnection);
             _service.Reconnect();

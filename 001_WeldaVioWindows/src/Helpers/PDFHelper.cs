@@ -42,12 +42,14 @@ namespace WeldaVio.Helpers
 
         /// <summary>
         /// Writes each page to its own file in the directory, named after the source with its page
-        /// number, and returns the files in page order.
+        /// number, and returns the files in page order. A document opened with its user password
+        /// is copied too.
         /// </summary>
         public static List<string> ExtractPages(string filePath, string password, string outputDirectory)
         {
             var files = new List<string>();
             Directory.CreateDirectory(outputDirectory);
+            PdfReader.AllowOpenWithFullPermissions = true;
             var reader = password == null ? new PdfReader(filePath) : new PdfReader(filePath, Encoding.UTF8.GetBytes(password));
             try
             {

@@ -130,8 +130,8 @@ namespace WeldaVio.OfflineContent
                         {
                             Size = lenght;
                             // A file already as long as the reported size needs no download, only
-                            // unzipping.
-                            if (Size == Downloaded) Status = DownloadItemStatus.Downloaded;
+                            // unzipping; an item that has started meanwhile keeps its own status.
+                            if (Size == Downloaded && Status == DownloadItemStatus.NotStarted) Status = DownloadItemStatus.Downloaded;
                         }
 
                         TriggerSizeFetched();
