@@ -49,16 +49,19 @@ namespace WeldaVio.Windows
             foreach (var word in result.SpeechModelPredictions.Select(p => p.Word))
                 _words.Children.Add(WordButton(word, PredictionType.SpeechModel, index++));
             index = 0;
-            foreach (var word in result.DictionaryPredictions.Where(w => !result.SpeechModelPredictions.Any(p => p.Word == w)))
-                _words.Children.Add(WordButton(word, PredictionType.Dictionary, index++));
+            if (_service.Configuration.DictionaryPredictionsVisible)
+                foreach (var word in result.DictionaryPredictions.Where(w => !result.SpeechModelPredictions.Any(p => p.Word == w)))
+                    _words.Children.Add(WordButton(word, PredictionType.Dictionary, index++));
 
             if (_words.Children.Count == 0 || result.LastWord.Length == 0)
             {
                 Hide();
                 return;
             }
-            Left = e.CaretPosition.X;
-            Top = e.CaretPosition.Y + 4;
+            // The caret is in screen pixels, the window in WPF units.
+            double zoom = WinApi.GetWindowsZoom();
+            Left = e.CaretPosition.X / zoom;
+            Top = (e.CaretPosition.Y + 4) / zoom;
             Show();
         }
 

@@ -468,9 +468,14 @@ namespace WeldaVio
         public void Initialize()
         {
             if (OfflineContentManager.OfflineDictionaries.Count > 0)
+            {
                 NlpManager.Initialize();
+                _nlpManagerRunning = true;
+                SetAbbreviations();
+            }
             ReHookKeyboardHook(true);
             ReHookMouseHook();
+            ProfileChanged += (sender, e) => SetAbbreviations();
             ProfileChanged += (sender, e) => UpdateScreenReader();
             LoggedOut += (sender, e) => UpdateScreenReader();
             UpdateScreenReader();
@@ -494,6 +499,27 @@ namespace WeldaVio
         public void UninitializeNlpManager()
         {
             NlpManager.Uninitialize();
+            _nlpManagerRunning = false;
+        }
+
+        private bool _nlpManagerRunning;
+
+        /// <summary>
+        /// Hands the prediction language's abbreviations to the running offline language tools,
+        /// once somebody is signed in.
+        /// </summary>
+        private void SetAbbreviations()
+        {
+            if (!_nlpManagerRunning || !IsLoggedIn)
+                return;
+            try
+            {
+                NlpManager.SetAbbreviations(ApiRequests.GetAbbreviations(Profile.WordPredictionsLanguage));
+            }
+            catch (Exception ex)
+            {
+                Logger.LogExeption(ex, "Abbreviations could not be fetched.");
+            }
         }
     }
 }

@@ -205,7 +205,25 @@ namespace WeldaVio.Tests
 
             var result = _service.GetPredictions("I like fo");
 
+            Assert.Equal("I like fo", result.Text);
             Assert.Contains(result.SpeechModelPredictions, p => p.Word == "phone" && p.IsSpellCorrected);
+
+            // "Context independent" asks for the word being typed alone.
+            _service.ToggleWordPredictionContextIndependent();
+            try
+            {
+                Assert.Equal("fo", _service.GetPredictions("I like fo").Text);
+            }
+            finally
+            {
+                _service.ToggleWordPredictionContextIndependent();
+            }
+        }
+
+        [Fact]
+        public void LettersAreReadInTheProfilesWhoseVoicesHaveLetterSounds()
+        {
+            Assert.Equal(new[] { "en-GB" }, _service.ReadLetterLanguages);
         }
 
         [Fact]

@@ -58,9 +58,10 @@ namespace WeldaVio.Helpers
             if (!IsEnabled)
                 return;
             IsEnabled = false;
+            // Disabled first, so that its last change (nothing under the mouse) is still heard.
+            AutomationHelper.DisableEvents();
             AutomationHelper.AutomationElementChanged -= AutomationHelper_AutomationElementChanged;
             AutomationHelper.ToolTipOpened -= AutomationHelper_AutomationElementChanged;
-            AutomationHelper.DisableEvents();
         }
 
         private void AutomationHelper_AutomationElementChanged(object sender, EventArgs e)
