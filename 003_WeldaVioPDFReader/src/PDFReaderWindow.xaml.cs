@@ -43,6 +43,8 @@ namespace WeldaVio.PDFReader
             AddNoteButton.Content = Translations.Add_note;
             OcrButton.Content = Translations.OCR;
             CloseDocumentButton.Content = Translations.Close_document;
+            _callbacks.StampViewUpdated += (sender, e) => KeepStampView(e.StampView);
+            _callbacks.StampViewDeactivated += (sender, e) => KeepStampView((StampView)sender);
         }
 
         private PdfTabItem SelectedTab
@@ -53,7 +55,6 @@ namespace WeldaVio.PDFReader
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
             _handle = new WindowInteropHelper(this).Handle;
-            WeldaVioService.AddWindowToIgnoreList(_handle);
             PDFReaderService.CreateServer(_handle, Tabs);
         }
 
@@ -115,8 +116,8 @@ namespace WeldaVio.PDFReader
                 dialog.ShowDialog();
                 if (dialog.SaveState == SaveStates.Cancel)
                     return false;
-                if (dialog.SaveState == SaveStates.Save)
-                    SDKWrapper.Save(tab.DocumentPath);
+                if (dialog.SaveState == SaveStates.Save && !Save(tab.DocumentPath))
+                    return false;
             }
 
             tab.Close();
@@ -140,10 +141,26 @@ namespace WeldaVio.PDFReader
                 OpenDocument(dialog.FileName, null);
         }
 
+        /// <summary>Saves the document; false, with the reason shown, when the editor refuses.</summary>
+        private bool Save(string filePath, string newPath = "")
+        {
+            try
+            {
+                SDKWrapper.Save(filePath, newPath);
+                return true;
+            }
+            catch (PDFXCException ex)
+            {
+                Logger.LogExeption(ex, "Saving " + filePath + " failed.");
+                Dialogs.MessageBox.Show(this, Translations.Cannot_save_no_permission_or_file_in_use, Translations.Error);
+                return false;
+            }
+        }
+
         private void Save_Click(object sender, RoutedEventArgs e)
         {
             if (SelectedTab != null)
-                SDKWrapper.Save(SelectedTab.DocumentPath);
+                Save(SelectedTab.DocumentPath);
         }
 
         private void SaveAs_Click(object sender, RoutedEventArgs e)
@@ -152,7 +169,7 @@ namespace WeldaVio.PDFReader
                 return;
             var dialog = new SaveFileDialog { Filter = Translations.PDF_files + "|*.pdf", FileName = Path.GetFileName(SelectedTab.DocumentPath) };
             if (dialog.ShowDialog(this) == true)
-                SDKWrapper.Save(SelectedTab.DocumentPath, dialog.FileName);
+                Save(SelectedTab.DocumentPath, dialog.FileName);
         }
 
         private void Print_Click(object sender, RoutedEventArgs e)
@@ -175,8 +192,17 @@ namespace WeldaVio.PDFReader
 
         private void Rotate_Click(object sender, RoutedEventArgs e)
         {
-            if (SelectedTab != null)
+            if (SelectedTab == null)
+                return;
+            try
+            {
                 SDKWrapper.RotateCurrentPage(SelectedTab.DocumentRenderer.Document, RotateDirection.Clockwise);
+            }
+            catch (PDFXCException ex)
+            {
+                Logger.LogExeption(ex, "Rotating failed.");
+                Dialogs.MessageBox.Show(this, Translations.Unexpected_error, Translations.Error);
+            }
         }
 
         /// <summary>A text note on the current page, edited in a stamp view.</summary>
@@ -187,8 +213,25 @@ namespace WeldaVio.PDFReader
                 return;
             var stamp = new Stamp { Text = "", Page = SDKWrapper.CurrentPageNumber(tab.DocumentPath) + 1, X = 72, Y = 72, Width = 200, Height = 40, FontSize = 12 };
             var stampView = new StampView(tab.DocumentPath, _callbacks, stamp, SDKWrapper.Pagesview(tab.DocumentPath)) { Owner = this };
+            stampView.Bounds = SDKWrapper.GetScreenPageViewBounds(tab.DocumentPath, stamp.Page - 1);
             stampView.Show();
             stampView.FocusContent();
+        }
+
+        /// <summary>
+        /// A note that changed is kept with its document, its page counts as changed and the
+        /// document as modified, so closing offers to save it.
+        /// </summary>
+        private void KeepStampView(StampView stampView)
+        {
+            var docInfo = _documents.Values.FirstOrDefault(d => d.FilePath == stampView.FilePath);
+            if (docInfo == null)
+                return;
+            if (!docInfo.DocumentStampViews.Contains(stampView))
+                docInfo.DocumentStampViews.Add(stampView);
+            docInfo.ModifiedStampPages.Add(stampView.Stamp.Page);
+            docInfo.IsModified = true;
+            _callbacks.OnDocumentModified(new DocumentModifiedEventArgs(stampView.FilePath, true));
         }
 
         private async void Ocr_Click(object sender, RoutedEventArgs e)

@@ -36,16 +36,16 @@ namespace WeldaVio.Xaml.Elements
 
         /// <summary>
         /// Makes the item the selected tab; the one selected before is unselected first. Null
-        /// leaves no tab selected.
+        /// leaves no tab selected. The items are their own containers.
         /// </summary>
         public void SetSelectedItem(object item)
         {
             if (SelectedItem == item)
                 return;
-            if (SelectedItem != null && ItemContainerGenerator.ContainerFromItem(SelectedItem) is PdfTabItemControl previous)
+            if (SelectedItem is PdfTabItemControl previous)
                 PdfTabItemControl.SetIsSelected(previous, false);
             SelectedItem = item;
-            if (item != null && ItemContainerGenerator.ContainerFromItem(item) is PdfTabItemControl next)
+            if (item is PdfTabItemControl next)
                 PdfTabItemControl.SetIsSelected(next, true);
         }
     }

@@ -6,6 +6,7 @@ using iTextSharp.text.pdf;
 using Moq;
 using PDFXEdit;
 using WeldaVio.PDFReader.Helpers;
+using WeldaVio.PDFReader.PDFXC;
 using WeldaVio.PDFReader.Reader;
 using Xunit;
 
@@ -119,6 +120,26 @@ namespace WeldaVio.Tests
                 document.Close();
             }
             return path;
+        }
+
+        [Fact]
+        public void ReaderOpensAPdfWithItsUserPasswordAndReadsItsText()
+        {
+            var path = WritePdf("reader.pdf", 2, "secret");
+
+            // As SDKWrapper.CreateDocInfo opens it (which builds PdfDocumentInformation, whose
+            // notes are WPF windows that Mono cannot load).
+            var authCallback = new AuthCallback();
+            var doc = ((IPXC_Inst)SDKWrapper.PxvInst.GetExtension("PXC")).OpenDocumentFromFile(path, authCallback);
+            Assert.True(authCallback.HasPassword);
+            Assert.ThrowsAny<Exception>(() => doc.AuthorizeWithPassword("wrong"));
+            doc.AuthorizeWithPassword("secret");
+
+            Assert.Equal(2u, doc.Pages.Count);
+            var permissions = new Permissions(doc);
+            Assert.True(permissions.Print);
+            Assert.False(permissions.EditDocument);
+            Assert.Equal("Page 1\nPage 2\n", new DocumentTextInfo(SDKWrapper.PxvInst, doc).TextWithLigatures);
         }
 
         [Fact]

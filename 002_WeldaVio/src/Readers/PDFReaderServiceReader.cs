@@ -93,6 +93,12 @@ namespace WeldaVio.Readers
             Service.SelectText(startIndex, length);
         }
 
+        /// <summary>The reader's window answers whether it can select.</summary>
+        public override bool CanSelect
+        {
+            get { return Service.CanSelect(); }
+        }
+
         public override void ClearSelection(SelectionBoundary selectionBoundary)
         {
             Service.ClearSelection(selectionBoundary);

@@ -119,7 +119,7 @@ namespace WeldaVio.Readers
         /// True for readers that can select text in their window, which is what highlighting
         /// needs.
         /// </summary>
-        public bool CanSelect
+        virtual public bool CanSelect
         {
             get { return GetType().GetMethod("SelectText").DeclaringType != typeof(Reader); }
         }

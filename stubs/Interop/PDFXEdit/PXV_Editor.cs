@@ -1,8 +1,9 @@
 // Stand-in for the PDF-XChange Editor SDK (a native COM library and its ActiveX control), with
 // only the types and members the PDF reader (003) uses. Engines and renderers are not rebuilt:
-// the coclass PXV_InstClass starts no editor and opens no document, and AxPXV_Control hosts
-// nothing. The interfaces are plain declarations; the SDK's indexed properties are declared as
-// properties that return an indexable view.
+// the coclass PXV_InstClass starts no editor (its core extensions, which open and read documents,
+// are in PXC_Documents.cs), and AxPXV_Control draws nothing. The interfaces are plain
+// declarations; the SDK's indexed properties are declared as properties that return an
+// indexable view.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -287,15 +288,25 @@ namespace PDFXEdit
     public interface IUIX_Event { bool Handled { get; set; } uint Code { get; } uint Param2 { get; } }
 
     /// <summary>
-    /// The editor instance. The stand-in starts no editor: it has no frames and no documents,
-    /// names IDs by their own strings and fails on what needs a running editor.
+    /// The editor instance. The stand-in starts no editor: it has no frames, names IDs by their
+    /// own strings and fails on what needs a running editor; its core extensions open and read
+    /// documents.
     /// </summary>
     public class PXV_InstClass : IPXV_Inst
     {
         private readonly List<string> _ids = new List<string> { "" };
+        private readonly Dictionary<string, object> _extensions = new Dictionary<string, object>
+        {
+            { "PXC", new PXC_InstClass() }, { "AFS", new AFS_InstClass() }, { "AUX", new AUX_InstClass() }
+        };
 
         public void Init(object pReserved, string sKey, object pSettings, object pReserved2, object pReserved3, int nFlags, object pReserved4) { }
-        public object GetExtension(string sName) { return null; }
+
+        public object GetExtension(string sName)
+        {
+            object extension;
+            return _extensions.TryGetValue(sName, out extension) ? extension : null;
+        }
         public ICabNode Settings { get { return new CabNode(); } }
         public void FireAppPrefsChanged(PXV_AppPrefsChanges nChanges) { }
         public void Shutdown(int nFlags) { }
@@ -375,16 +386,17 @@ namespace AxPDFXEdit
     }
 
     /// <summary>
-    /// The editor's WinForms control. The stand-in hosts no editor and shows no document.
+    /// The editor's WinForms control. The stand-in hosts no editor and draws nothing; it holds
+    /// the document it was given.
     /// </summary>
     public class AxPXV_Control : System.Windows.Forms.Control, ISupportInitialize
     {
         public System.Windows.Forms.AxHost.State OcxState { get; set; }
-        public PDFXEdit.IPXV_Document Doc { get { return null; } }
+        public PDFXEdit.IPXV_Document Doc { get; private set; }
         public event EventHandler<PXV_ControlEventArgs> OnEvent;
 
         public void EnableEventListening2(int nEventID, bool bEnable) { }
-        public void OpenDocFrom(PDFXEdit.IPXC_Document pDoc) { }
+        public void OpenDocFrom(PDFXEdit.IPXC_Document pDoc) { Doc = new PDFXEdit.PXV_Document(pDoc); }
         public void BeginInit() { }
         public void EndInit() { }
 

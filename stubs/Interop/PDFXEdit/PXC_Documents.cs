@@ -1,0 +1,191 @@
+// Stand-in for the PDF-XChange Editor SDK's core extensions that PXV_InstClass.GetExtension
+// hands out ("PXC" documents, "AFS" file names, "AUX" error texts), and for the editor document
+// that AxPXV_Control holds. A document is the real file opened over PdfPig: a wrong password is
+// refused, the pages are the file's, each page's text is its words as lines and characters, and
+// the permissions are those the file's encryption grants. Nothing is drawn, edited or saved.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UglyToad.PdfPig;
+using UglyToad.PdfPig.Exceptions;
+using UglyToad.PdfPig.Tokens;
+
+namespace PDFXEdit
+{
+    internal class PXC_InstClass : IPXC_Inst
+    {
+        public IPXC_Document OpenDocumentFromFile(string sPath, IPXC_DocAuthCallback pAuthCallback)
+        {
+            return new PXC_Document(sPath, pAuthCallback);
+        }
+
+        public IPXC_Document OpenDocumentFrom(object pSource, IPXC_DocAuthCallback pAuthCallback = null) { throw new NotSupportedException("The editor SDK is not available."); }
+
+        public IPXC_GetPageTextOptions CreateGetPageTextOptions(uint nVersion) { return new GetPageTextOptions(); }
+
+        private class GetPageTextOptions : IPXC_GetPageTextOptions { public uint Flags { get; set; } }
+    }
+
+    /// <summary>
+    /// A PDF file. One that cannot be read without a password asks the callback, and opens once
+    /// AuthorizeWithPassword is given its user password.
+    /// </summary>
+    internal class PXC_Document : IPXC_Document, IPXC_Pages, IPXC_DocSrcInfo
+    {
+        private readonly string _path;
+        private readonly byte[] _file;
+        private PdfDocument _pdf;
+
+        public PXC_Document(string path, IPXC_DocAuthCallback authCallback)
+        {
+            _path = path;
+            _file = File.ReadAllBytes(path);
+            try
+            {
+                _pdf = PdfDocument.Open(_file);
+            }
+            catch (PdfDocumentEncryptedException)
+            {
+                authCallback?.AuthDoc(this, 0);
+            }
+        }
+
+        public void AuthorizeWithPassword(string sPassword)
+        {
+            _pdf = PdfDocument.Open(_file, new ParsingOptions { Password = sPassword ?? "" });
+        }
+
+        public IPXC_Pages Pages { get { return this; } }
+        public uint Count { get { return (uint)_pdf.NumberOfPages; } }
+        public IPXC_Page this[long index] { get { return new PXC_Page(_pdf.GetPage((int)index + 1)); } }
+        public IPXC_DocSrcInfo SrcInfo { get { return this; } }
+        public string ActualFileName { get { return _path; } }
+        public IPXS_Document CosDocument { get { throw new NotSupportedException("The editor SDK is not available."); } }
+
+        /// <summary>
+        /// What the permission flags (P) of the file's encryption allow; an unencrypted file
+        /// allows everything.
+        /// </summary>
+        public PXC_PermStatus RequestPermission(PXC_RequestObj nObj, PXC_RequestOper nOper, IntPtr pReserved)
+        {
+            var encryption = _pdf.Structure.Trailer.EncryptionToken;
+            if (encryption == null)
+                return PXC_PermStatus.PermAllow;
+            var reference = encryption as IndirectReferenceToken;
+            var dictionary = (DictionaryToken)(reference != null ? _pdf.Structure.GetObject(reference.Data).Data : encryption);
+            long flags = dictionary.TryGet(NameToken.P, out NumericToken p) ? p.Long : 0;
+            long needed;
+            switch (nOper)
+            {
+                case PXC_RequestOper.RequestOperDocPrint: needed = 1 << 2; break;
+                case PXC_RequestOper.RequestOperDocPrintHighQuality: needed = (1 << 2) | (1 << 11); break;
+                case PXC_RequestOper.RequestOperDocCopySelection: needed = 1 << 4; break;
+                case PXC_RequestOper.RequestOperDocCommentsEdit: needed = 1 << 5; break;
+                case PXC_RequestOper.RequestOperDocPagesEdit:
+                case PXC_RequestOper.RequestOperDocPagesRotate: needed = 1 << 10; break;
+                default: needed = 1 << 3; break;
+            }
+            return (flags & needed) == needed ? PXC_PermStatus.PermAllow : PXC_PermStatus.PermDeny;
+        }
+
+        public void WriteToFile(string sPath) { throw new NotSupportedException("The editor SDK is not available."); }
+        public void Close() { _pdf?.Dispose(); }
+    }
+
+    internal class PXC_Page : IPXC_Page
+    {
+        private readonly UglyToad.PdfPig.Content.Page _page;
+
+        public PXC_Page(UglyToad.PdfPig.Content.Page page)
+        {
+            _page = page;
+        }
+
+        /// <summary>The page's text; ligatures are kept only when the options' flag 2 asks for them.</summary>
+        public IPXC_PageText GetText(IPXC_GetPageTextOptions pOptions = null, bool bUseCache = true)
+        {
+            return new PXC_PageText(_page, pOptions != null && (pOptions.Flags & 2) != 0);
+        }
+
+        public PXC_Rect get_Box(PXC_BoxType nBox) { throw new NotSupportedException("The editor SDK is not available."); }
+        public uint GetAnnotsCount() { throw new NotSupportedException("The editor SDK is not available."); }
+        public IPXC_Annotation GetAnnot(uint nIndex) { throw new NotSupportedException("The editor SDK is not available."); }
+        public IPXC_Content GetContent(PXC_ContentAccessMode nMode) { throw new NotSupportedException("The editor SDK is not available."); }
+        public void PlaceContent(IPXC_Content pContent, uint nFlags) { throw new NotSupportedException("The editor SDK is not available."); }
+    }
+
+    /// <summary>
+    /// A page's words as lines, top to bottom, each line's words left to right with one space
+    /// between; the characters are the lines one after another.
+    /// </summary>
+    internal class PXC_PageText : IPXC_PageText, PXV_Indexed<long, PXC_TextLineInfo>
+    {
+        private readonly StringBuilder _chars = new StringBuilder();
+        private readonly List<PXC_TextLineInfo> _lines = new List<PXC_TextLineInfo>();
+
+        public PXC_PageText(UglyToad.PdfPig.Content.Page page, bool keepLigatures)
+        {
+            foreach (var line in page.GetWords().GroupBy(w => Math.Round(w.BoundingBox.Bottom)).OrderByDescending(l => l.Key))
+            {
+                var words = line.OrderBy(w => w.BoundingBox.Left).ToList();
+                string text = string.Join(" ", words.Select(w => w.Text));
+                if (!keepLigatures)
+                    text = string.Concat(text.Select(c => c >= '\uFB00' && c <= '\uFB06' ? c.ToString().Normalize(NormalizationForm.FormKC) : c.ToString()));
+                _lines.Add(new PXC_TextLineInfo
+                {
+                    nFirstCharIndex = (uint)_chars.Length,
+                    nCharsCount = (uint)text.Length,
+                    Matrix = new PXC_Matrix { a = 1, d = 1 },
+                    rcBBox = new PXC_Rect { left = words.Min(w => w.BoundingBox.Left), top = words.Max(w => w.BoundingBox.Top), right = words.Max(w => w.BoundingBox.Right), bottom = words.Min(w => w.BoundingBox.Bottom) }
+                });
+                _chars.Append(text);
+            }
+        }
+
+        public uint CharCount { get { return (uint)_chars.Length; } }
+        public uint LinesCount { get { return (uint)_lines.Count; } }
+        public PXV_Indexed<long, PXC_TextLineInfo> LineInfo { get { return this; } }
+        public PXC_TextLineInfo this[long index] { get { return _lines[(int)index]; } }
+        public string GetChars(uint nFirst, uint nCount) { return _chars.ToString((int)nFirst, (int)nCount); }
+        public uint get_CharLineIndex(uint nCharIndex) { return (uint)_lines.FindLastIndex(l => l.nFirstCharIndex <= nCharIndex); }
+    }
+
+    internal class AFS_InstClass : IAFS_Inst, IAFS_FileSys
+    {
+        public IAFS_FileSys DefaultFileSys { get { return this; } }
+        public IAFS_Name StringToName(string sName, int nFlags) { return new AFS_Name { Path = sName }; }
+    }
+
+    internal class AFS_Name : IAFS_Name { public string Path; }
+
+    /// <summary>The SDK's error texts are not here: every HRESULT is an unknown error.</summary>
+    internal class AUX_InstClass : IAUX_Inst
+    {
+        public string FormatHRESULT(int hr, int nFlags) { return "Unknown error 0x" + hr.ToString("X8"); }
+    }
+
+    /// <summary>
+    /// The editor's document in AxPXV_Control: the core document it shows, no views, tools or
+    /// selection. Closing it closes the core document.
+    /// </summary>
+    internal class PXV_Document : IPXV_Document
+    {
+        public PXV_Document(IPXC_Document coreDoc)
+        {
+            CoreDoc = coreDoc;
+        }
+
+        public IPXC_Document CoreDoc { get; private set; }
+        public IPXV_TextEditor ActiveTextEditor { get { return null; } }
+        public IPXV_DocumentView ActiveView { get { return null; } }
+        public IPXV_DocSelection ActiveSel { get; set; }
+        public bool Modified { get { return false; } }
+        public void Close(int nFlags) { CoreDoc.Close(); }
+        public IPXV_DocSelection CreateStdSel(uint nType) { throw new NotSupportedException("The editor SDK is not available."); }
+        public void InvalidatePages(object pPages, bool bNow) { }
+        public void Save(IAFS_Name pDest, int nFlags) { throw new NotSupportedException("The editor SDK is not available."); }
+        public void ActivateTool(int nToolID) { }
+    }
+}
