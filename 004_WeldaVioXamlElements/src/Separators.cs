@@ -4,10 +4,19 @@ using System.Windows.Controls;
 namespace WeldaVio.Xaml.Elements;
 
 /// <summary>
-/// The line between sections of a context menu.
+/// The heading of a section of a context menu: its text over a line.
 /// </summary>
 public class TextSeparator : Control
 {
+    public static readonly DependencyProperty TextProperty =
+        DependencyProperty.Register("Text", typeof(string), typeof(TextSeparator), new PropertyMetadata(""));
+
+    public string Text
+    {
+        get { return (string)GetValue(TextProperty); }
+        set { SetValue(TextProperty, value); }
+    }
+
     static TextSeparator()
     {
         DefaultStyleKeyProperty.OverrideMetadata(typeof(TextSeparator), new FrameworkPropertyMetadata(typeof(TextSeparator)));
