@@ -230,7 +230,6 @@ namespace WeldaVio.PDFReader
             if (!docInfo.DocumentStampViews.Contains(stampView))
                 docInfo.DocumentStampViews.Add(stampView);
             docInfo.ModifiedStampPages.Add(stampView.Stamp.Page);
-            docInfo.IsModified = true;
             _callbacks.OnDocumentModified(new DocumentModifiedEventArgs(stampView.FilePath, true));
         }
 
