@@ -132,8 +132,14 @@ namespace WeldaVio
             }
 
             string sessionId = Configuration.SessionId;
-            if (string.IsNullOrWhiteSpace(sessionId) || !ApiRequests.ValidateSession(sessionId))
+            if (string.IsNullOrWhiteSpace(sessionId))
                 return false;
+            if (!ApiRequests.ValidateSession(sessionId))
+            {
+                Configuration.SessionId = "";
+                Configuration.UserInfo = null;
+                return false;
+            }
             var userInfo = ApiRequests.GetUserInfo();
             if (userInfo == null)
                 return false;
@@ -468,11 +474,7 @@ namespace WeldaVio
         public void Initialize()
         {
             if (OfflineContentManager.OfflineDictionaries.Count > 0)
-            {
                 NlpManager.Initialize();
-                _nlpManagerRunning = true;
-                SetAbbreviations();
-            }
             ReHookKeyboardHook(true);
             ReHookMouseHook();
             ProfileChanged += (sender, e) => SetAbbreviations();
@@ -499,18 +501,15 @@ namespace WeldaVio
         public void UninitializeNlpManager()
         {
             NlpManager.Uninitialize();
-            _nlpManagerRunning = false;
         }
-
-        private bool _nlpManagerRunning;
 
         /// <summary>
         /// Hands the prediction language's abbreviations to the running offline language tools,
         /// once somebody is signed in.
         /// </summary>
-        private void SetAbbreviations()
+        internal void SetAbbreviations()
         {
-            if (!_nlpManagerRunning || !IsLoggedIn)
+            if (!NlpManager.OfflinePredictionInitialized || !IsLoggedIn)
                 return;
             try
             {

@@ -107,10 +107,15 @@ namespace WeldaVio.Tests
         }
 
         [Fact]
-        public void AutoLoginUsesAStoredSessionTheServiceAccepts()
+        public void AutoLoginUsesAStoredSessionTheServiceAcceptsAndClearsOneItRefuses()
         {
             SignIn();
             Assert.True(_service.AutoLogin());
+
+            ConfigurationManager.Configuration.SessionId = "expired-session";
+            Assert.False(_service.AutoLogin());
+            Assert.Equal("", ConfigurationManager.Configuration.SessionId);
+            Assert.False(_service.IsLoggedIn);
         }
 
         [Fact]

@@ -72,9 +72,9 @@ namespace WeldaVio.Windows.ContextMenuWindows
 			UserDictionary.IsEnabled = WordPrediction.IconState == ContextMenuItemIconStates.Ticked & profileAvailable;
 			UserDictionary.IconState = UserDictionary.IsEnabled && Core.ConfigurationManager.Configuration.DictionaryPredictionsVisible & profileAvailable ? ContextMenuItemIconStates.Ticked : ContextMenuItemIconStates.Unticked;
 			ContextIndependent.IsEnabled = !_service.NoWordPredictionLanguages.Contains(Core.ConfigurationManager.Configuration.ProfileName) & profileAvailable;
-			// The tick shows the inverse of WordPredictionsContextIndependent, the same mapping as
-			// its click handler uses.
-			ContextIndependent.IconState = !_service.Profile.WordPredictionsContextIndependent & profileAvailable ? ContextMenuItemIconStates.Ticked : ContextMenuItemIconStates.Unticked;
+			// The tick shows WordPredictionsContextIndependent, the same mapping as its click
+			// handler uses.
+			ContextIndependent.IconState = _service.Profile.WordPredictionsContextIndependent & profileAvailable ? ContextMenuItemIconStates.Ticked : ContextMenuItemIconStates.Unticked;
 			ReadWords.IsEnabled = profileAvailable;
 			ReadWords.IconState = _service.Profile.ReadWords & profileAvailable ? ContextMenuItemIconStates.Ticked : ContextMenuItemIconStates.Unticked;
 			ReadSentences.IsEnabled = profileAvailable;
@@ -174,7 +174,7 @@ namespace WeldaVio.Windows.ContextMenuWindows
 				{
 					Dispatcher.Invoke(new Action(() =>
 					{
-						caller.IconState = _service.Profile.WordPredictionsContextIndependent ? ContextMenuItemIconStates.Unticked : ContextMenuItemIconStates.Ticked;
+						caller.IconState = _service.Profile.WordPredictionsContextIndependent ? ContextMenuItemIconStates.Ticked : ContextMenuItemIconStates.Unticked;
 					}));
 				}
 			}), this);

@@ -58,7 +58,10 @@ namespace WeldaVio.NLP {
             if (_offlinePredictionInitialized) return;
             InitializePrediction();
             _offlinePredictionInitialized = true;
+            _service.SetAbbreviations();
         }
+
+        public bool OfflinePredictionInitialized => _offlinePredictionInitialized;
         
         /// <summary>
         /// Each entry becomes one newline-separated line; any earlier list is freed first, so at
