@@ -1,22 +1,36 @@
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
+using WeldaVio.Helpers;
 using WeldaVio.PDFReader.PDFXC;
 
 namespace WeldaVio.PDFReader
 {
     /// <summary>
     /// The program's one PDF reader window: opened on demand, given the documents to show, and
-    /// closed when the program ends. Callable from any thread: the window's work runs on the
-    /// application's dispatcher, whose thread owns the window.
+    /// closed when the program ends. Callable from any thread: the window lives on a thread of
+    /// its own, started when the reader is first opened, so that a caller blocked on the
+    /// program's thread does not stop the reader answering its pipe.
     /// </summary>
     public static class PDFReaderInstanceManager
     {
+        private static readonly object SyncRoot = new object();
         private static WeldaVioService _service;
         private static PDFReaderWindow _window;
+        private static Thread _thread;
 
+        /// <summary>The reader thread's dispatcher; the thread starts on first use.</summary>
         private static Dispatcher Dispatcher
         {
-            get { return Application.Current.Dispatcher; }
+            get
+            {
+                lock (SyncRoot)
+                {
+                    if (_thread == null)
+                        _thread = ThreadFactory.StartNewWithDispatcherBackground("PDFReaderWindow", null, ApartmentState.STA);
+                    return Dispatcher.FromThread(_thread);
+                }
+            }
         }
 
         public static void SetWeldaVioService(WeldaVioService service)
@@ -62,6 +76,8 @@ namespace WeldaVio.PDFReader
         /// </summary>
         public static bool CloseReaders(bool askToSave)
         {
+            if (_thread == null)
+                return true;
             return Dispatcher.Invoke(() =>
             {
                 if (_window == null)
@@ -73,16 +89,20 @@ namespace WeldaVio.PDFReader
             });
         }
 
-        /// <summary>Closes the reader without asking and shuts the editor SDK down.</summary>
+        /// <summary>
+        /// Closes the reader without asking, shuts the editor SDK down when the reader was started
+        /// during the run, and ends the reader's thread.
+        /// </summary>
         public static void Close()
         {
+            if (_thread == null)
+                return;
             Dispatcher.Invoke(() =>
             {
-                bool started = _window != null;
                 CloseReaders(false);
-                if (started)
-                    SDKWrapper.FinalizeSDK();
+                SDKWrapper.FinalizeSDK();
             });
+            _thread.Shutdown();
         }
     }
 }

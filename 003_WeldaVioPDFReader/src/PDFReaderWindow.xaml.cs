@@ -45,6 +45,8 @@ namespace WeldaVio.PDFReader
             CloseDocumentButton.Content = Translations.Close_document;
             _callbacks.StampViewUpdated += (sender, e) => KeepStampView(e.StampView);
             _callbacks.StampViewDeactivated += (sender, e) => KeepStampView((StampView)sender);
+            _callbacks.DocumentSelected += (sender, e) => ShowStampViews(e.FilePath, true);
+            _callbacks.DocumentUnSelected += (sender, e) => ShowStampViews(e.FilePath, false);
         }
 
         private PdfTabItem SelectedTab
@@ -121,6 +123,8 @@ namespace WeldaVio.PDFReader
             }
 
             tab.Close();
+            foreach (var stampView in _documents[tab].DocumentStampViews.ToList())
+                stampView.Close();
             _documents.Remove(tab);
             Tabs.Items.Remove(tab);
             Tabs.SetSelectedItem(Tabs.Items.OfType<PdfTabItem>().LastOrDefault());
@@ -141,7 +145,10 @@ namespace WeldaVio.PDFReader
                 OpenDocument(dialog.FileName, null);
         }
 
-        /// <summary>Saves the document; false, with the reason shown, when the editor refuses.</summary>
+        /// <summary>
+        /// Saves the document; false, with the reason shown, when the editor refuses or the
+        /// document is not found.
+        /// </summary>
         private bool Save(string filePath, string newPath = "")
         {
             try
@@ -149,7 +156,7 @@ namespace WeldaVio.PDFReader
                 SDKWrapper.Save(filePath, newPath);
                 return true;
             }
-            catch (PDFXCException ex)
+            catch (Exception ex)
             {
                 Logger.LogExeption(ex, "Saving " + filePath + " failed.");
                 Dialogs.MessageBox.Show(this, Translations.Cannot_save_no_permission_or_file_in_use, Translations.Error);
@@ -233,6 +240,21 @@ namespace WeldaVio.PDFReader
             _callbacks.OnDocumentModified(new DocumentModifiedEventArgs(stampView.FilePath, true));
         }
 
+        /// <summary>A document's notes are on screen only while its tab is selected.</summary>
+        private void ShowStampViews(string filePath, bool show)
+        {
+            var docInfo = _documents.Values.FirstOrDefault(d => d.FilePath == filePath);
+            if (docInfo == null)
+                return;
+            foreach (var stampView in docInfo.DocumentStampViews)
+            {
+                if (show)
+                    stampView.Show();
+                else
+                    stampView.Hide();
+            }
+        }
+
         private async void Ocr_Click(object sender, RoutedEventArgs e)
         {
             var tab = SelectedTab;
@@ -255,18 +277,42 @@ namespace WeldaVio.PDFReader
             var worker = new OcrWorker(_service, docInfo);
             var progress = new OcrProgressDialog(Path.GetFileName(tab.DocumentPath)) { Owner = this };
             worker.ProgressChanged += (s, args) => Dispatcher.BeginInvoke(new Action(() => progress.UpdateProgress(args.OcrStatus.ToString(), args.ProgressValue)));
-            progress.Closed += (s, args) => worker.CancelOcr();
+            // Closing the progress while the run goes on cancels it.
+            bool running = true;
+            progress.Closed += (s, args) =>
+            {
+                if (running)
+                    worker.CancelOcr();
+                running = false;
+            };
+            void EndProgress()
+            {
+                if (running)
+                {
+                    running = false;
+                    progress.Close();
+                }
+            }
             progress.Show();
+            // The result replaces the document once it is closed, and is opened in its place.
+            string result = Path.GetTempFileName();
             try
             {
-                await worker.RunOcr(tab.DocumentPath, dialog.OcrLanguage, pages);
+                await worker.RunOcr(result, dialog.OcrLanguage, pages);
+                EndProgress();
+                if (worker.OcrStatus == OcrStatus.Done && CloseDocument(tab, true))
+                {
+                    File.Copy(result, docInfo.FilePath, true);
+                    OpenDocument(docInfo.FilePath, docInfo.Password);
+                }
             }
             catch (Exception ex)
             {
+                EndProgress();
                 Logger.LogExeption(ex, "OCR failed.");
                 Dialogs.MessageBox.Show(this, string.Format(Translations.Unexpected_error_with_code, ex.Message), Translations.Error);
             }
-            progress.Close();
+            File.Delete(result);
         }
 
         private void CloseDocument_Click(object sender, RoutedEventArgs e)

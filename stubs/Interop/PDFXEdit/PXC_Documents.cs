@@ -1,8 +1,10 @@
 // Stand-in for the PDF-XChange Editor SDK's core extensions that PXV_InstClass.GetExtension
 // hands out ("PXC" documents, "AFS" file names, "AUX" error texts), and for the editor document
-// that AxPXV_Control holds. A document is the real file opened over PdfPig: a wrong password is
-// refused, the pages are the file's, each page's text is its words as lines and characters, and
-// the permissions are those the file's encryption grants. Nothing is drawn, edited or saved.
+// that AxPXV_Control holds, with its main frame and view. A document is the real file opened over
+// PdfPig: a wrong password is refused, the pages are the file's, each page's text is its words as
+// lines and characters, and the permissions are those the file's encryption grants. Nothing is
+// drawn or edited: the view keeps the current page, with page space shown 1:1 (y downwards), and
+// saving writes the file as it was opened.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +39,9 @@ namespace PDFXEdit
         private readonly string _path;
         private readonly byte[] _file;
         private PdfDocument _pdf;
+
+        /// <summary>The file's bytes as they were opened.</summary>
+        internal byte[] Bytes { get { return _file; } }
 
         public PXC_Document(string path, IPXC_DocAuthCallback authCallback)
         {
@@ -167,25 +172,98 @@ namespace PDFXEdit
     }
 
     /// <summary>
-    /// The editor's document in AxPXV_Control: the core document it shows, no views, tools or
-    /// selection. Closing it closes the core document.
+    /// The editor's document in AxPXV_Control, listed as the editor's main frame while it is
+    /// open: the core document it shows and one view, no tools or selection. Closing it closes
+    /// the core document.
     /// </summary>
-    internal class PXV_Document : IPXV_Document
+    internal class PXV_Document : IPXV_Document, IPXV_MainFrame, IPXV_MainView, IPXV_DocViewsArea
     {
+        /// <summary>The documents the controls hold, one main frame each.</summary>
+        internal static readonly List<PXV_Document> InControls = new List<PXV_Document>();
+
         public PXV_Document(IPXC_Document coreDoc)
         {
             CoreDoc = coreDoc;
+            ActiveView = new PXV_DocumentView(this);
+            InControls.Add(this);
         }
 
         public IPXC_Document CoreDoc { get; private set; }
         public IPXV_TextEditor ActiveTextEditor { get { return null; } }
-        public IPXV_DocumentView ActiveView { get { return null; } }
+        public IPXV_DocumentView ActiveView { get; private set; }
         public IPXV_DocSelection ActiveSel { get; set; }
         public bool Modified { get { return false; } }
-        public void Close(int nFlags) { CoreDoc.Close(); }
+
+        public void Close(int nFlags)
+        {
+            InControls.Remove(this);
+            CoreDoc.Close();
+        }
+
         public IPXV_DocSelection CreateStdSel(uint nType) { throw new NotSupportedException("The editor SDK is not available."); }
         public void InvalidatePages(object pPages, bool bNow) { }
-        public void Save(IAFS_Name pDest, int nFlags) { throw new NotSupportedException("The editor SDK is not available."); }
+        public void Save(IAFS_Name pDest, int nFlags) { File.WriteAllBytes(((AFS_Name)pDest).Path, ((PXC_Document)CoreDoc).Bytes); }
         public void ActivateTool(int nToolID) { }
+
+        public IPXV_MainView View { get { return this; } }
+        public IPXV_CmdPane CmdPaneTop { get { return null; } }
+        public IPXV_DocViewsArea DocViewsArea { get { return this; } }
+        public IPXV_DocumentView ActiveDocView { get { return ActiveView; } }
+    }
+
+    /// <summary>
+    /// A document's view: its pages view and layout keep the current page, zooming does nothing
+    /// and no page is laid out on screen. Page points map 1:1 to device pixels, y downwards, and
+    /// the view's client area is the screen.
+    /// </summary>
+    internal class PXV_DocumentView : IPXV_DocumentView, IPXV_PagesView, IPXV_PagesLayoutManager, IPXV_LayoutRegions, IUIX_Obj
+    {
+        private uint _currentPage;
+
+        public PXV_DocumentView(IPXV_Document doc)
+        {
+            Doc = doc;
+        }
+
+        public IPXV_Document Doc { get; private set; }
+        public IUIX_Obj Obj { get { return this; } }
+        public IPXV_PagesView PagesView { get { return this; } }
+        public IPXV_View PageThumbsView { get { return null; } }
+        public IPXV_View BookmarksView { get { return null; } }
+        public IPXV_Panes Panes { get { return null; } }
+
+        public IPXV_PagesLayoutManager Layout { get { return this; } }
+        public void ZoomInOut(bool bZoomIn) { }
+
+        /// <summary>Moves only to a page of the document.</summary>
+        public uint CurrentPage
+        {
+            get { return _currentPage; }
+            set { if (value < Doc.CoreDoc.Pages.Count) _currentPage = value; }
+        }
+
+        public void SetZoom(PXV_ZoomMode nMode, double nLevel) { }
+        public PXC_Point DevicePointToPagePoint(uint nPage, ref tagPOINT pt, bool bClip) { return new PXC_Point { x = pt.x, y = -pt.y }; }
+
+        public tagRECT PageRectToDeviceRect(uint nPage, ref PXC_Rect rc, bool bClip)
+        {
+            return new tagRECT { left = (int)Math.Round(rc.left), top = (int)Math.Round(-rc.top), right = (int)Math.Round(rc.right), bottom = (int)Math.Round(-rc.bottom) };
+        }
+
+        public PXC_Rect DeviceRectToPageRect(uint nPage, ref tagRECT rc, bool bClip)
+        {
+            return new PXC_Rect { left = rc.left, top = -rc.top, right = rc.right, bottom = -rc.bottom };
+        }
+
+        public IPXV_LayoutRegions LayoutRegions { get { return this; } }
+        public uint Count { get { return 0; } }
+        public PXV_PagesLayoutRegion this[long index] { get { throw new ArgumentOutOfRangeException(nameof(index)); } }
+        public void EnsureVisible(uint nPage, ref PXC_Rect rc, bool bCenter) { }
+
+        public void SetStyle(long nStyle, long nMask) { }
+        public void PushImpl(IUIX_ObjImpl pImpl, bool bFirst) { }
+        public void PopImpl(IUIX_ObjImpl pImpl) { }
+        public void ClientRectToScreen(ref tagRECT rc, out tagRECT rcScreen) { rcScreen = rc; }
+        public void ScreenRectToClient(ref tagRECT rc, out tagRECT rcClient) { rcClient = rc; }
     }
 }

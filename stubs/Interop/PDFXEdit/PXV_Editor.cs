@@ -1,7 +1,8 @@
 // Stand-in for the PDF-XChange Editor SDK (a native COM library and its ActiveX control), with
 // only the types and members the PDF reader (003) uses. Engines and renderers are not rebuilt:
 // the coclass PXV_InstClass starts no editor (its core extensions, which open and read documents,
-// are in PXC_Documents.cs), and AxPXV_Control draws nothing. The interfaces are plain
+// are in PXC_Documents.cs, with the main frame and view of each document an AxPXV_Control
+// holds), and AxPXV_Control draws nothing. The interfaces are plain
 // declarations; the SDK's indexed properties are declared as properties that return an
 // indexable view.
 using System;
@@ -288,9 +289,9 @@ namespace PDFXEdit
     public interface IUIX_Event { bool Handled { get; set; } uint Code { get; } uint Param2 { get; } }
 
     /// <summary>
-    /// The editor instance. The stand-in starts no editor: it has no frames, names IDs by their
-    /// own strings and fails on what needs a running editor; its core extensions open and read
-    /// documents.
+    /// The editor instance. The stand-in starts no editor: its main frames are the documents held
+    /// by the controls, it names IDs by their own strings and fails on what needs a running
+    /// editor; its core extensions open and read documents.
     /// </summary>
     public class PXV_InstClass : IPXV_Inst
     {
@@ -311,8 +312,8 @@ namespace PDFXEdit
         public void FireAppPrefsChanged(PXV_AppPrefsChanges nChanges) { }
         public void Shutdown(int nFlags) { }
         public void SetCurrentUILang(string sLang) { }
-        public uint MainFrmCount { get { return 0; } }
-        public IPXV_MainFrame get_MainFrm(uint nIndex) { throw new ArgumentOutOfRangeException(nameof(nIndex)); }
+        public uint MainFrmCount { get { return (uint)PXV_Document.InControls.Count; } }
+        public IPXV_MainFrame get_MainFrm(uint nIndex) { return PXV_Document.InControls[(int)nIndex]; }
         public IPXV_MainFrame ActiveMainFrm { get { return null; } }
         public IPXV_MainView GetMainViewFromUIObj(IUIX_Obj pObj) { return null; }
         public IPXV_PagesView ActivePagesView { get { return null; } }
