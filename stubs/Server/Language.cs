@@ -22,7 +22,8 @@ namespace WeldaVio.Stubs.Server
         {
             { "en-GB", new[] { "e.g.", "i.e.", "etc.", "Mr.", "Mrs.", "Dr." } },
             { "en-US", new[] { "e.g.", "i.e.", "etc.", "Mr.", "Mrs.", "Dr." } },
-            { "da-DK", new[] { "f.eks.", "bl.a.", "osv.", "dvs." } }
+            { "da-DK", new[] { "f.eks.", "bl.a.", "osv.", "dvs." } },
+            { "se-SE", new[] { "t.ex.", "bl.a.", "osv." } }
         };
 
         /// <summary>Phonetic spellings: from, to, word start, category.</summary>

@@ -74,6 +74,17 @@ namespace WeldaVio.Tests
             var profile = _api.GetProfile("en-GB");
             Assert.True(profile.ReadWords);
             Assert.Equal(120, profile.ProsodyRate);
+
+            // A setting refused for an ended session still ends the request for its listeners.
+            int running = 0;
+            EventHandler<EventArgs> start = (sender, e) => running++, end = (sender, e) => running--;
+            _api.OnAPIRequestStart += start;
+            _api.OnAPIRequestEnd += end;
+            _api.Logout();
+            Assert.ThrowsAny<Exception>(() => _api.SetProfileSetting("en-GB", "set", "readWords", "bool", false));
+            _api.OnAPIRequestStart -= start;
+            _api.OnAPIRequestEnd -= end;
+            Assert.Equal(0, running);
         }
 
         [Fact]
@@ -88,6 +99,8 @@ namespace WeldaVio.Tests
         {
             TestService.Login();
             Assert.Contains("f.eks.", _api.GetAbbreviations("da-DK"));
+            // Swedish is known to the service as se-SE.
+            Assert.Contains("t.ex.", _api.GetAbbreviations("sv-SE"));
             var spellings = _api.GetPhoneticSpellings("en-GB");
             Assert.False(spellings.GetPhoneticSpelling("f", "ph").WordStart);
             Assert.Null(spellings.GetPhoneticSpelling("x", "y"));

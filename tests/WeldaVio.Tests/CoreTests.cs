@@ -95,6 +95,22 @@ namespace WeldaVio.Tests
 
             Assert.Contains("nl-NL", WeldaVioService.OfflineContentManager.DeprecatedLanguages);
             Assert.DoesNotContain("nl-NL", WeldaVioService.OfflineContentManager.OfflineDictionaries);
+
+            // A version file still being written is passed over, and the scan goes on.
+            LayOutDictionary("fr-FR", OfflineContentHelper.DictionaryVersion);
+            File.WriteAllText(Path.Combine(WeldaVioService.OfflineContentManager.DictionariesFolder, "fr-FR", "version.txt"), "");
+            WeldaVioService.OfflineContentManager.UpdateOfflineContent();
+            Assert.DoesNotContain("fr-FR", WeldaVioService.OfflineContentManager.OfflineDictionaries);
+            Assert.DoesNotContain("fr-FR", WeldaVioService.OfflineContentManager.DeprecatedLanguages);
+        }
+
+        [Fact]
+        public void EveryVoiceOfferedForDownloadHasItsLinkAndFiles()
+        {
+            Assert.True(OfflineContentHelper.IsValidVoice("sv_se_nils"));
+            Assert.Contains("&file=sv-SE-Nils&", OfflineContentHelper.GetDownloadItemDownloadUrl(DownloadItemType.Voice, "sv_se_nils"));
+            Assert.Equal("lang_sv_se.dat", OfflineContentHelper.GetVoiceLangFilename("sv_se_nils"));
+            Assert.Equal("vox_sv_se_nils22i", OfflineContentHelper.GetVoiceVoxFilename("sv_se_nils"));
         }
     }
 

@@ -23,6 +23,14 @@ namespace WeldaVio.Tests
         {
             Assert.Equal(new[] { 0, 0, 1, 2 }, LigaturesHelper.CreateCharacterMapEdvanced("\uFB01ne", "fine"));
             Assert.Equal(new[] { 0, 1, 2 }, LigaturesHelper.CreateCharacterMapEdvanced("abc", "abc"));
+
+            // A mismatch with fewer than five words left still maps the words after it.
+            var map = LigaturesHelper.CreateCharacterMapEdvanced("a XY de", "a bc de");
+            Assert.Equal(7, map.Count);
+            Assert.Equal(new[] { 5, 6 }, map.Skip(5));
+
+            // A run of three ligatures is one entry, and the text after it maps past the run.
+            Assert.Equal(new[] { 0, 1, 1, 1, 1, 1, 1, 1, 4, 5 }, LigaturesHelper.CreateCharacterMap("o\uFB00\uFB01\uFB02 x", "offfiffl x"));
         }
 
         /// <summary>A page text over the given lines, as the SDK reports them.</summary>

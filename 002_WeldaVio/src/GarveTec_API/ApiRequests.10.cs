@@ -57,7 +57,7 @@ namespace WeldaVio.GarveTec_API
 
         public void Logout()
         {
-            SendRequest("login");
+            SendRequest("logout");
         }
 
         public void SetMachineId(string MID)

@@ -62,6 +62,7 @@ namespace WeldaVio.GarveTec_API
             // inputs can share a hash.
             byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
             byte[] hashBytes = md5.ComputeHash(inputBytes);
+            md5.Dispose();
 
             // Convert the byte array to hexadecimal string
             StringBuilder sb = new StringBuilder();

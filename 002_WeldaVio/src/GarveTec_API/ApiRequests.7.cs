@@ -146,10 +146,9 @@ namespace WeldaVio.GarveTec_API
 
                     outPutPathParam.Add("fileId", docId);
                    
-                    // The result is written next to the source as "<name>_OCRed.pdf"; Replace
-                    // changes every ".pdf" in the path, and is case-sensitive, so "X.PDF" yields
-                    // the same path as the original and the download would overwrite it.
-                    SendOCRLoadDownFileReQuest(filePath.Replace(".pdf", "_OCRed.pdf"), outPutPathParam);
+                    // The result is written next to the source as "<name>_OCRed.pdf", whatever the
+                    // case of the source's extension, so it never overwrites the source.
+                    SendOCRLoadDownFileReQuest(Path.ChangeExtension(filePath, null) + "_OCRed.pdf", outPutPathParam);
 
 
                     // The server copy is removed only after the download call returns; if reading
@@ -179,8 +178,6 @@ namespace WeldaVio.GarveTec_API
             string Url = "https://ocr.textservice.example/ocr/removeFile";
             try
             {
-                // No GetResponse call is made, so whether the delete request is completed depends
-                // on the request stream being closed above.
                 HttpWebRequest request = WebRequestFactory.CreateWebRequest(Url, _configuration.SessionId);
                 request.Method = "POST";
                 request.CookieContainer = _cookieJar; 
@@ -201,8 +198,9 @@ namespace WeldaVio.GarveTec_API
                     }
                 }
 
-                
-                
+                // The request completes, and its connection is freed, only once the response is
+                // fetched and closed.
+                request.GetResponse().Close();
             }
             catch (WebException)
             {
@@ -253,6 +251,7 @@ namespace WeldaVio.GarveTec_API
                 {
                     stream.Write(bytes, 0, bytes.Length);
                 }
+                request.GetResponse().Close();
             }
             catch (WebException)
             {
@@ -339,6 +338,7 @@ namespace WeldaVio.GarveTec_API
                 {
                     stream.Write(bytes, 0, bytes.Length);
                 }
+                request.GetResponse().Close();
             }
             catch (WebException)
             {

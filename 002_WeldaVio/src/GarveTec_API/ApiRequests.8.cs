@@ -107,10 +107,11 @@ namespace WeldaVio.GarveTec_API
                     }
                 }
 
-                // Reads the "MID" cookie for the main domain after every successful response; if
-                // the cookie jar holds no such cookie, the indexer yields null and the exception
-                // is caught below, so the whole call returns null.
-                _configuration.MachineId = request.CookieContainer.GetCookies(new Uri("https://garvetec.dk"))["MID"].Value;
+                // Reads the "MID" cookie for the main domain after every successful response; a
+                // reply that sets none keeps the stored machine id.
+                Cookie machineIdCookie = request.CookieContainer.GetCookies(new Uri("https://garvetec.dk"))["MID"];
+                if (machineIdCookie != null)
+                    _configuration.MachineId = machineIdCookie.Value;
 
                 JObject result = JObject.Parse(text);
 

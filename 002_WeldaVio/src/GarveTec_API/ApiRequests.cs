@@ -544,9 +544,16 @@ namespace WeldaVio.GarveTec_API
             jParams.Add("product", ApiRequests.ApplicationName);
             jParams.Add("settings", jSettings);
 
-            JObject jResult = SendRequest("profile", "setProfileSettings", jParams);
-
-            TriggerAPIRequestEnd();
+            JObject jResult;
+            try
+            {
+                jResult = SendRequest("profile", "setProfileSettings", jParams);
+            }
+            finally
+            {
+                // Raised on failure too, so listeners always leave their busy state.
+                TriggerAPIRequestEnd();
+            }
 
             return (jResult != null && (string)jResult["status"] == "success");
         }
@@ -571,6 +578,9 @@ namespace WeldaVio.GarveTec_API
 
         public List<string> GetAbbreviations(string language)
         {
+            // Convert Swedish language code.
+            if (language == "sv-SE") language = "se-SE";
+
             // Only successful responses are cached. A failure returns an empty list, and the next
             // call for that language asks the server again.
             if (_cachedAbbreviations.ContainsKey(language ?? ""))
@@ -797,6 +807,9 @@ namespace WeldaVio.GarveTec_API
                 {
                     requestStream.Write(requestData, 0, requestData.Length);
                 }
+                // Fetching and closing the response completes the request and frees its
+                // connection for the next one.
+                webRequest.GetResponse().Close();
             }
             catch (WebException)
             {
@@ -889,6 +902,7 @@ namespace WeldaVio.GarveTec_API
                         requestStream.Write(requestData, 0, requestData.Length);
                     }
                 }
+                webRequest.GetResponse().Close();
             }
             catch (WebException)
             {
@@ -1286,7 +1300,9 @@ namespace WeldaVio.GarveTec_API
                     _errorCode = (string)jResult["errorCode"];
                     _errorMessage = (string)jResult["errorMessage"];
 
-                    if (_errorCode == "USER_SID_NOT_SET" || _errorCode == "USER_SID_INVALID")
+                    // A session error of the extension request itself is returned to ExtendSession
+                    // as a failed extension, so the two never call each other without end.
+                    if ((_errorCode == "USER_SID_NOT_SET" || _errorCode == "USER_SID_INVALID") && action != "extendSession")
                     {
                         // A session error gets one recovery attempt. The session is extended and
                         // the same request is resent with retry set to true. A null or

@@ -27,6 +27,7 @@ namespace WeldaVio.Helpers
         private static object _automationElementLocker = new object();
         private static object _toolTipAutomationElementLocker = new object();
         private static Task _mouseOverTask;
+        private static Task _removeEventHandlersTask;
         /// <summary>
         /// Poll interval in milliseconds. An element change is reported at most about one interval
         /// late.
@@ -52,6 +53,11 @@ namespace WeldaVio.Helpers
                 return;
 
             _eventsEnabled = true;
+
+            // A removal still running from DisableEvents finishes first, so it cannot take away
+            // the handlers added here.
+            if (_removeEventHandlersTask != null)
+                _removeEventHandlersTask.Wait();
 
             Automation.AddAutomationEventHandler(
                 AutomationElement.ToolTipOpenedEvent,
@@ -134,8 +140,8 @@ namespace WeldaVio.Helpers
                 return;
 
             // Handler removal runs on its own task and is not awaited, so a tooltip callback may
-            // still arrive just after this returns.
-            Task.Factory.StartNew(() =>
+            // still arrive just after this returns; EnableEvents waits for it.
+            _removeEventHandlersTask = Task.Factory.StartNew(() =>
                                   {
                                       Automation.RemoveAllEventHandlers();
                                   });

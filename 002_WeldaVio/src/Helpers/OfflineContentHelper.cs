@@ -7,7 +7,7 @@ namespace WeldaVio.Helpers
 {
     public static class OfflineContentHelper
     {
-        private static string _downloadUrl = "http://downloads.vendor.example/get.php";
+        private static string _downloadUrl = "https://downloads.vendor.example/get.php";
         private static int _dictionaryVersion = 1;
         private static int _voiceVersion = 4;
         private static string _downloadSecret = "YOUR_DOWNLOAD_SECRET";

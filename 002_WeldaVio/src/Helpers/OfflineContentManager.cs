@@ -240,7 +240,7 @@ namespace WeldaVio.Helpers
                 DownloadItem download = new DownloadItem(DownloadFolder, DownloadItemType.Dictionary, dictionaryName);
                 download.OnSizeFetched += new EventHandler<EventArgs>(_downloadItem_OnSizeFetched);
                 download.OnConnectionError += new EventHandler<EventArgs>(_downloadItem_OnConnectionError);
-                DownloadQueue.Add(download);
+                lock (DownloadQueue) DownloadQueue.Add(download);
 
                 // The entry is first stored with size 0; the real size is written once
                 // OnSizeFetched fires.
@@ -261,10 +261,10 @@ namespace WeldaVio.Helpers
             if (download == null) return;
             // Only a Downloading item holds a slot, so only then is the count lowered. Its running
             // task stops at the next chunk and deletes the partial file.
-            if (download.Status == DownloadItemStatus.Downloading) _currentDownloads--;
+            if (download.Status == DownloadItemStatus.Downloading) lock (DownloadQueue) _currentDownloads--;
 
             download.CancelDownload();
-            DownloadQueue.Remove(download);
+            lock (DownloadQueue) DownloadQueue.Remove(download);
             StoreDownloadQueue();
         }
 
@@ -316,7 +316,7 @@ namespace WeldaVio.Helpers
                 DownloadItem download = new DownloadItem(DownloadFolder, DownloadItemType.Voice, voiceName);
                 download.OnSizeFetched += new EventHandler<EventArgs>(_downloadItem_OnSizeFetched);
                 download.OnConnectionError += new EventHandler<EventArgs>(_downloadItem_OnConnectionError);
-                DownloadQueue.Add(download);
+                lock (DownloadQueue) DownloadQueue.Add(download);
 
                 StoreDownloadQueue();
             }
@@ -334,10 +334,10 @@ namespace WeldaVio.Helpers
             DownloadItem download = DownloadQueue.FirstOrDefault(x => x.Type == DownloadItemType.Voice && x.Name == voiceName);
             if (download == null) return;
 
-            if (download.Status == DownloadItemStatus.Downloading) _currentDownloads--;
+            if (download.Status == DownloadItemStatus.Downloading) lock (DownloadQueue) _currentDownloads--;
 
             download.CancelDownload();
-            DownloadQueue.Remove(download);
+            lock (DownloadQueue) DownloadQueue.Remove(download);
 
             StoreDownloadQueue();
         }
@@ -416,7 +416,7 @@ namespace WeldaVio.Helpers
                             downloadItem.OnSizeFetched += new EventHandler<EventArgs>(_downloadItem_OnSizeFetched);
                             downloadItem.OnConnectionError += new EventHandler<EventArgs>(_downloadItem_OnConnectionError);
                         }
-                        DownloadQueue.Add(downloadItem);
+                        lock (DownloadQueue) DownloadQueue.Add(downloadItem);
                     }
                 }
             }
@@ -427,21 +427,24 @@ namespace WeldaVio.Helpers
         /// </summary>
         private bool StoreDownloadQueue()
         {
-            string output = "";
-            foreach (DownloadItem item in DownloadQueue)
+            lock (DownloadQueue)
             {
-                if (output != "") output += Environment.NewLine;
-                output += (item.Type == DownloadItemType.Dictionary ? "dictionary" : "voice") + ";" + item.Name + ";" + item.Size;
+                string output = "";
+                foreach (DownloadItem item in DownloadQueue)
+                {
+                    if (output != "") output += Environment.NewLine;
+                    output += (item.Type == DownloadItemType.Dictionary ? "dictionary" : "voice") + ";" + item.Name + ";" + item.Size;
+                }
+
+                byte[] info = Encoding.UTF8.GetBytes(output);
+                _downloadQeueFile.Seek(0, SeekOrigin.Begin);
+                _downloadQeueFile.Write(info, 0, info.Length);
+                // Truncating after the write drops stale bytes when the new text is shorter. If 60 old
+                // bytes are overwritten by 40, no 20-byte tail is left for the next load to parse.
+                _downloadQeueFile.SetLength(info.Length);
+
+                return true;
             }
-
-            byte[] info = Encoding.UTF8.GetBytes(output);
-            _downloadQeueFile.Seek(0, SeekOrigin.Begin);
-            _downloadQeueFile.Write(info, 0, info.Length);
-            // Truncating after the write drops stale bytes when the new text is shorter. If 60 old
-            // bytes are overwritten by 40, no 20-byte tail is left for the next load to parse.
-            _downloadQeueFile.SetLength(info.Length);
-
-            return true;
         }
 
         /// <summary>
@@ -449,31 +452,39 @@ namespace WeldaVio.Helpers
         /// </summary>
         public void StartDownloads()
         {
-            // Each started download holds one of _maxConcurrentDownloads slots until OnDownloaded
-            // or OnDownloadError frees it. With a limit of 4 and six pending items, four start,
-            // the loop breaks, and the rest start as slots free up.
-            if (_currentDownloads >= _maxConcurrentDownloads) return;
-
-            foreach (DownloadItem item in DownloadQueue)
+            lock (DownloadQueue)
             {
-                // Items that are Downloading, Unzipping, Cancelled or Error are passed over.
-                if (item.Status == DownloadItemStatus.Pending)
-                {
-                    item.OnDownloadError += new EventHandler<EventArgs>(_downloadItem_OnDownloadError);
-                    item.OnChunkDownloaded += new EventHandler<EventArgs>(_downloadItem_OnChunkDownloaded);
-                    item.OnDownloaded += new EventHandler<EventArgs>(_downloadItem_OnDownloaded);
-                    item.StartDownload();
-                    _currentDownloads++;
-                }
-                else if (item.Status == DownloadItemStatus.Downloaded)
-                {
-                    item.OnUnzipped += new EventHandler<EventArgs>(_downloadItem_OnUnzipped);
-                    // An item whose local file already matches its size skips downloading and is
-                    // only unzipped; unzipping takes no slot.
-                    item.Unzip(item.Type == DownloadItemType.Dictionary ? DictionariesFolder : VoicesFolder);
-                }
+                // Each started download holds one of _maxConcurrentDownloads slots until OnDownloaded
+                // or OnDownloadError frees it. With a limit of 4 and six pending items, four start,
+                // the loop breaks, and the rest start as slots free up.
+                if (_currentDownloads >= _maxConcurrentDownloads) return;
 
-                if (_currentDownloads >= _maxConcurrentDownloads) break;
+                foreach (DownloadItem item in DownloadQueue)
+                {
+                    // Items that are Downloading, Unzipping, Cancelled or Error are passed over.
+                    if (item.Status == DownloadItemStatus.Pending)
+                    {
+                        // An item that failed before is started again: its handlers are taken off
+                        // first, so each event reaches them once.
+                        item.OnDownloadError -= new EventHandler<EventArgs>(_downloadItem_OnDownloadError);
+                        item.OnChunkDownloaded -= new EventHandler<EventArgs>(_downloadItem_OnChunkDownloaded);
+                        item.OnDownloaded -= new EventHandler<EventArgs>(_downloadItem_OnDownloaded);
+                        item.OnDownloadError += new EventHandler<EventArgs>(_downloadItem_OnDownloadError);
+                        item.OnChunkDownloaded += new EventHandler<EventArgs>(_downloadItem_OnChunkDownloaded);
+                        item.OnDownloaded += new EventHandler<EventArgs>(_downloadItem_OnDownloaded);
+                        item.StartDownload();
+                        _currentDownloads++;
+                    }
+                    else if (item.Status == DownloadItemStatus.Downloaded)
+                    {
+                        item.OnUnzipped += new EventHandler<EventArgs>(_downloadItem_OnUnzipped);
+                        // An item whose local file already matches its size skips downloading and is
+                        // only unzipped; unzipping takes no slot.
+                        item.Unzip(item.Type == DownloadItemType.Dictionary ? DictionariesFolder : VoicesFolder);
+                    }
+
+                    if (_currentDownloads >= _maxConcurrentDownloads) break;
+                }
             }
         }
 
@@ -508,7 +519,7 @@ namespace WeldaVio.Helpers
         private void _downloadItem_OnDownloadError(object sender, EventArgs e)
         {
             // Frees the failed item's slot before looking for the next pending item.
-            _currentDownloads--;
+            lock (DownloadQueue) _currentDownloads--;
             StartDownloads();
         }
 
@@ -529,7 +540,7 @@ namespace WeldaVio.Helpers
         {
             // The slot is freed before StartDownloads so a waiting item can take it; unzipping
             // runs on its own task.
-            _currentDownloads--;
+            lock (DownloadQueue) _currentDownloads--;
 
             DownloadItem item = (DownloadItem)sender;
             item.OnUnzipped += new EventHandler<EventArgs>(_downloadItem_OnUnzipped);
@@ -552,7 +563,7 @@ namespace WeldaVio.Helpers
             // The item leaves the queue only after a successful unzip. If extraction fails,
             // OnUnzipped is not raised and the item stays queued with status Error, which
             // StartDownloads skips.
-            DownloadQueue.Remove(item);
+            lock (DownloadQueue) DownloadQueue.Remove(item);
             StoreDownloadQueue();
             TriggerOfflineContentUpdated();
         }

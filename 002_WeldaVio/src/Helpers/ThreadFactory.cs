@@ -93,6 +93,8 @@ namespace WeldaVio.Helpers
             thread.Start();
 
             signal.WaitOne();
+            // The thread no longer uses the signal once it has set it.
+            signal.Dispose();
 
             return thread;
         }

@@ -8,7 +8,9 @@ namespace WeldaVio.OfflineContent
 {
 	public static class OfflineContentHelper
 	{
-		private static string _downloadUrl = "http://downloads.contentserver.example/get.php";
+		// Content and voice libraries are fetched over HTTPS; the scheme setting of the web service
+		// (WeldaVioScheme) applies here too.
+		private static string _downloadUrl = WeldaVioService.WELDAVIO_SCHEME + "://downloads.contentserver.example/get.php";
 		private static string _downloadSecret = "YOUR_DOWNLOAD_SECRET";
 
 		/// <summary>
@@ -128,6 +130,7 @@ namespace WeldaVio.OfflineContent
 			{ "pt_pt_cristiano", "lang_pt_pt.dat" },
 			{ "ro_carmen", "lang_ro_ro.dat" },
 			{ "sv_se_astrid", "lang_sv_se.dat" },
+			{ "sv_se_nils", "lang_sv_se.dat" },
 			{ "tr_filiz", "lang_tr_tr.dat" }
 		};
 
@@ -178,6 +181,7 @@ namespace WeldaVio.OfflineContent
 			{ "pt_pt_cristiano", "vox_pt_pt_cristiano22i" },
 			{ "ro_carmen", "vox_ro_carmen22i" },
 			{ "sv_se_astrid", "vox_sv_se_astrid22i" },
+			{ "sv_se_nils", "vox_sv_se_nils22i" },
 			{ "tr_filiz", "vox_tr_filiz22i" }
 		};
 
@@ -229,6 +233,7 @@ namespace WeldaVio.OfflineContent
 			{ "pt_pt_cristiano", "pt-PT-Cristiano" },
 			{ "ro_carmen", "ro-RO-Carmen" },
 			{ "sv_se_astrid", "sv-SE-Astrid" },
+			{ "sv_se_nils", "sv-SE-Nils" },
 			{ "tr_filiz", "tr-TR-Filiz" }
 		};
 

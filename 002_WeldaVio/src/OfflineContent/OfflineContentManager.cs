@@ -217,9 +217,11 @@ namespace WeldaVio.OfflineContent
                       File.Exists(Path.Combine(subfolder, "version.txt"))))
                     continue;
 
-                // A non-numeric version.txt makes int.Parse throw. The exception leaves this scan
-                // unfinished and propagates to the caller, including the refresh loop.
-                var version = int.Parse(File.ReadAllText(Path.Combine(subfolder, "version.txt")).Trim());
+                // An empty or non-numeric version.txt, as while the pack is being unpacked, leaves
+                // the folder out of this scan.
+                int version;
+                if (!int.TryParse(File.ReadAllText(Path.Combine(subfolder, "version.txt")).Trim(), out version))
+                    continue;
                 if (version < OfflineContentHelper.GeneralDictionaryVersion)
                 {
                     DeprecatedLanguages.Add(folderName);
@@ -278,7 +280,9 @@ namespace WeldaVio.OfflineContent
                       File.Exists(Path.Combine(subfolder, "version.txt"))))
                     continue;
 
-                var version = int.Parse(File.ReadAllText(Path.Combine(subfolder, "version.txt")).Trim());
+                int version;
+                if (!int.TryParse(File.ReadAllText(Path.Combine(subfolder, "version.txt")).Trim(), out version))
+                    continue;
                 if (version < OfflineContentHelper.DictionaryVersion)
                 {
                     DeprecatedLanguages.Add(folderName);
@@ -322,10 +326,11 @@ namespace WeldaVio.OfflineContent
                     File.Exists(Path.Combine(subfolder, "x86-win", OfflineContentHelper.GetVoiceDllFilename(folderName))))
                 {
                     var versionFile = Path.Combine(subfolder, "version.txt");
-                    // A voice with a missing or too-old version.txt marks its whole locale
-                    // deprecated, not the voice name. The Contains check keeps the locale from
-                    // being added twice.
-                    if (File.Exists(versionFile) && int.Parse(File.ReadAllText(versionFile).Trim()) >= OfflineContentHelper.VoiceVersion)
+                    // A voice with a missing, unreadable or too-old version.txt marks its whole
+                    // locale deprecated, not the voice name. The Contains check keeps the locale
+                    // from being added twice.
+                    int version;
+                    if (File.Exists(versionFile) && int.TryParse(File.ReadAllText(versionFile).Trim(), out version) && version >= OfflineContentHelper.VoiceVersion)
                     {
                         newOfflineVoices.Add(folderName);
                     }
@@ -419,7 +424,7 @@ namespace WeldaVio.OfflineContent
                 var item = new DownloadItem(DownloadFolder, DownloadItemType.GeneralDictionary, generalDictionaryName, true);
                 item.OnSizeFetched += _downloadItem_OnSizeFetched;
                 item.OnConnectionError += _downloadItem_OnConnectionError;
-                DownloadQueue.Add(item);
+                lock (DownloadQueue) DownloadQueue.Add(item);
                 // The queue is persisted before the download starts, so it survives a restart
                 // mid-download.
                 StoreDownloadQueue();
@@ -439,10 +444,10 @@ namespace WeldaVio.OfflineContent
                 // gives the slot back. This keeps _currentDownloads equal to the number of active
                 // downloads.
                 if (item.Status == DownloadItemStatus.Downloading)
-                    _currentDownloads--;
+                    lock (DownloadQueue) _currentDownloads--;
 
                 item.CancelDownload();
-                DownloadQueue.Remove(item);
+                lock (DownloadQueue) DownloadQueue.Remove(item);
                 StoreDownloadQueue();
             }
         }
@@ -494,7 +499,7 @@ namespace WeldaVio.OfflineContent
                 var item = new DownloadItem(DownloadFolder, DownloadItemType.Dictionary, dictionaryName, true);
                 item.OnSizeFetched += _downloadItem_OnSizeFetched;
                 item.OnConnectionError += _downloadItem_OnConnectionError;
-                DownloadQueue.Add(item);
+                lock (DownloadQueue) DownloadQueue.Add(item);
                 StoreDownloadQueue();
             }
 
@@ -507,10 +512,10 @@ namespace WeldaVio.OfflineContent
             if (item != null)
             {
                 if (item.Status == DownloadItemStatus.Downloading)
-                    _currentDownloads--;
+                    lock (DownloadQueue) _currentDownloads--;
 
                 item.CancelDownload();
-                DownloadQueue.Remove(item);
+                lock (DownloadQueue) DownloadQueue.Remove(item);
                 StoreDownloadQueue();
             }
         }
@@ -559,7 +564,7 @@ namespace WeldaVio.OfflineContent
                 var item = new DownloadItem(DownloadFolder, DownloadItemType.Voice, voiceName, true);
                 item.OnSizeFetched += _downloadItem_OnSizeFetched;
                 item.OnConnectionError += _downloadItem_OnConnectionError;
-                DownloadQueue.Add(item);
+                lock (DownloadQueue) DownloadQueue.Add(item);
                 StoreDownloadQueue();
             }
 
@@ -572,10 +577,10 @@ namespace WeldaVio.OfflineContent
             if (item != null)
             {
                 if (item.Status == DownloadItemStatus.Downloading)
-                    _currentDownloads--;
+                    lock (DownloadQueue) _currentDownloads--;
 
                 item.CancelDownload();
-                DownloadQueue.Remove(item);
+                lock (DownloadQueue) DownloadQueue.Remove(item);
                 StoreDownloadQueue();
             }
 
@@ -654,7 +659,7 @@ namespace WeldaVio.OfflineContent
                             item.OnSizeFetched += _downloadItem_OnSizeFetched;
                             item.OnConnectionError += _downloadItem_OnConnectionError;
                         }
-                        DownloadQueue.Add(item);
+                        lock (DownloadQueue) DownloadQueue.Add(item);
                     }
                 }
             }
@@ -663,25 +668,28 @@ namespace WeldaVio.OfflineContent
         // Writes the current download queue in the queue file
         private bool StoreDownloadQueue()
         {
-            // Entries are "Type;Name;Size", with no newline after the last one. GetDownloadQueue
-            // parses this exact format.
-            var fileContent = "";
-
-            foreach (var item in DownloadQueue)
+            lock (DownloadQueue)
             {
-                if (fileContent != "")
-                    fileContent += Environment.NewLine;
-                fileContent += item.Type.ToString() + ";" + item.Name + ";" + item.Size;
+                // Entries are "Type;Name;Size", with no newline after the last one. GetDownloadQueue
+                // parses this exact format.
+                var fileContent = "";
+
+                foreach (var item in DownloadQueue)
+                {
+                    if (fileContent != "")
+                        fileContent += Environment.NewLine;
+                    fileContent += item.Type.ToString() + ";" + item.Name + ";" + item.Size;
+                }
+
+                var bytes = System.Text.Encoding.UTF8.GetBytes(fileContent);
+                _downloadQueueFile.Seek(0, SeekOrigin.Begin);
+                _downloadQueueFile.Write(bytes, 0, bytes.Length);
+                // Truncates to the new content, so bytes left over from a longer previous queue do not
+                // stay behind as extra lines.
+                _downloadQueueFile.SetLength(bytes.Length);
+
+                return true;
             }
-
-            var bytes = System.Text.Encoding.UTF8.GetBytes(fileContent);
-            _downloadQueueFile.Seek(0, SeekOrigin.Begin);
-            _downloadQueueFile.Write(bytes, 0, bytes.Length);
-            // Truncates to the new content, so bytes left over from a longer previous queue do not
-            // stay behind as extra lines.
-            _downloadQueueFile.SetLength(bytes.Length);
-
-            return true;
         }
 
         #endregion
@@ -690,36 +698,44 @@ namespace WeldaVio.OfflineContent
 
         public void StartDownloads()
         {
-            // Example: with 4 downloads running, nothing starts. With 2 running and 5 items
-            // NotStarted, two start and the loop stops.
-            if (_currentDownloads >= _maxConcurrentDownloads)
-                return;
-
-            // Begin downloads
-            foreach (var item in DownloadQueue)
+            lock (DownloadQueue)
             {
-                if (item.Status == DownloadItemStatus.NotStarted)
-                {
-                    item.OnDownloadError += _downloadItem_OnDownloadError;
-                    item.OnChunkDownloaded += _downloadItem_OnChunkDownloaded;
-                    item.OnDownloaded += _downloadItem_OnDownloaded;
-                    item.StartDownload();
-                    // Counted here and released by OnDownloaded, OnDownloadError or a Cancel call
-                    // while Downloading.
-                    _currentDownloads += 1;
-                }
-                else if (item.Status == DownloadItemStatus.Downloaded)
-                {
-                    // Unpacking a finished archive does not take a download slot, so these items
-                    // are handled even when the cap is reached by others.
-                    item.OnUnzipped += _downloadItem_OnUnzipped;
-                    item.OnUnzipError += _downloadItem_OnUnzipError;
-                    var destination = GetFolderByDownloadItemType(item.Type);
-                    item.Unzip(destination);
-                }
-
+                // Example: with 4 downloads running, nothing starts. With 2 running and 5 items
+                // NotStarted, two start and the loop stops.
                 if (_currentDownloads >= _maxConcurrentDownloads)
-                    break;
+                    return;
+
+                // Begin downloads
+                foreach (var item in DownloadQueue)
+                {
+                    if (item.Status == DownloadItemStatus.NotStarted)
+                    {
+                        // An item that failed before is started again: its handlers are taken off
+                        // first, so each event reaches them once.
+                        item.OnDownloadError -= _downloadItem_OnDownloadError;
+                        item.OnChunkDownloaded -= _downloadItem_OnChunkDownloaded;
+                        item.OnDownloaded -= _downloadItem_OnDownloaded;
+                        item.OnDownloadError += _downloadItem_OnDownloadError;
+                        item.OnChunkDownloaded += _downloadItem_OnChunkDownloaded;
+                        item.OnDownloaded += _downloadItem_OnDownloaded;
+                        item.StartDownload();
+                        // Counted here and released by OnDownloaded, OnDownloadError or a Cancel call
+                        // while Downloading.
+                        _currentDownloads += 1;
+                    }
+                    else if (item.Status == DownloadItemStatus.Downloaded)
+                    {
+                        // Unpacking a finished archive does not take a download slot, so these items
+                        // are handled even when the cap is reached by others.
+                        item.OnUnzipped += _downloadItem_OnUnzipped;
+                        item.OnUnzipError += _downloadItem_OnUnzipError;
+                        var destination = GetFolderByDownloadItemType(item.Type);
+                        item.Unzip(destination);
+                    }
+
+                    if (_currentDownloads >= _maxConcurrentDownloads)
+                        break;
+                }
             }
         }
 
@@ -897,7 +913,7 @@ namespace WeldaVio.OfflineContent
         {
             // The failed item stays in the queue and keeps its status. Only its slot is released
             // and handed to the next item.
-            _currentDownloads -= 1;
+            lock (DownloadQueue) _currentDownloads -= 1;
             StartDownloads();
         }
 
@@ -912,7 +928,7 @@ namespace WeldaVio.OfflineContent
         {
             // The slot is freed before StartDownloads, so the next queued item can take it at
             // once.
-            _currentDownloads -= 1;
+            lock (DownloadQueue) _currentDownloads -= 1;
             var item = (DownloadItem)sender;
             item.OnUnzipped += _downloadItem_OnUnzipped;
             item.OnUnzipError += _downloadItem_OnUnzipError;
@@ -936,7 +952,7 @@ namespace WeldaVio.OfflineContent
             // The folder is rescanned before the item leaves the queue. That way the status
             // getters never see the item as neither queued nor listed offline, which would briefly
             // report it as Online.
-            DownloadQueue.Remove(item);
+            lock (DownloadQueue) DownloadQueue.Remove(item);
             StoreDownloadQueue();
         }
 

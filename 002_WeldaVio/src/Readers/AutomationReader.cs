@@ -2,6 +2,7 @@ using WeldaVio.GarveTec_API;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Automation.Text;
@@ -65,29 +66,27 @@ namespace WeldaVio.Readers
             try
             {
                
-                // Extends the start up to 100 characters back, so the word search cannot look
+                // Moves the start back from the caret one character at a time and looks at the
+                // character it takes in, up to 100 characters, so the word search cannot look
                 // further than that before the caret.
-                range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, -100);
                 int charactersRead = 0;
                 string separators = new string(Separators.AllSeparators);
-                while (true)
+                while (charactersRead < 100)
                 {
-                    range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, -1);
+                    // Stops at the start of the text, where the range cannot move back.
+                    if (range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, -1) == 0)
+                        return charactersRead;
                     string text = FixCR(range.GetText(-1));
                     char[] chars = text.ToCharArray();
-                    char ch = chars.ElementAt(chars.Length - 1);
+                    char ch = chars.ElementAt(0);
 
-                    // Stops on a separator, or when the range cannot move one character forward.
-                    // Move collapses the range, so the following Move runs on an already altered
-                    // range.
-                    if (Separators.AllSeparatorsEscaped.IndexOfAny(new char[] { ch }) != -1 || range.Move(TextUnit.Character, 1) == 0)
-                    {
-                        if(range.Move(TextUnit.Character, 1) == 0) return charactersRead;
-                        return charactersRead - 1;
-                    }
+                    // Stops on a separator.
+                    if (Separators.AllSeparatorsEscaped.IndexOfAny(new char[] { ch }) != -1)
+                        return charactersRead;
 
                     charactersRead++;
                 }
+                return charactersRead;
 
 
             }
@@ -367,16 +366,17 @@ namespace WeldaVio.Readers
                 // the caret is placed and the text is typed with SendKeys.
                 if (element.TryGetCurrentPattern(ValuePattern.Pattern, out pattern))
                 {
-                    // ReadAll replaces carriage returns with spaces, so writing the value back
-                    // turns line breaks of the original text into spaces.
-                    string whole = ReadAll();
+                    // The control's own value is written back, with its line breaks; ReadAll would
+                    // give carriage returns as spaces.
+                    string whole = ((ValuePattern)pattern).Current.Value;
                     whole = whole.Insert(index, text);
                     ((ValuePattern)pattern).SetValue(whole);
                 }
                 else
                 {
                     SetCursorPosition(index);
-                    SendKeys.SendWait(text);
+                    // Characters that SendKeys reads as commands are typed as themselves.
+                    SendKeys.SendWait(Regex.Replace(text, @"[+^%~(){}\[\]]", "{$0}"));
                 }
             }
             catch (Exception)
@@ -393,7 +393,7 @@ namespace WeldaVio.Readers
                 object pattern = null;
                 if (element.TryGetCurrentPattern(ValuePattern.Pattern, out pattern))
                 {
-                    string whole = ReadAll();
+                    string whole = ((ValuePattern)pattern).Current.Value;
                     whole = whole.Remove(startIndex, length);
                     whole  = whole.Insert(startIndex, replacement);
                     ((ValuePattern)pattern).SetValue(whole);
@@ -403,7 +403,7 @@ namespace WeldaVio.Readers
                     SetCursorPosition(startIndex + length);
                     // Selects length characters leftwards from the end of the span with
                     // Shift+Left, then types the replacement over it.
-                    SendKeys.SendWait("+{LEFT " + length + "}" + replacement);
+                    SendKeys.SendWait("+{LEFT " + length + "}" + Regex.Replace(replacement, @"[+^%~(){}\[\]]", "{$0}"));
                 }
             }
             catch (Exception e)

@@ -587,7 +587,7 @@ namespace WeldaVio.Readers
                         int count = System.Math.Min((backupText.Length - start), 50);
                         string before = backupText.Substring(start, count);
                         //ignore new lines and carriage return because they are hard to find
-                        while (before.Substring(0, 1) == "\r" || before.Substring(0, 1) == "\n")
+                        while (before.StartsWith("\r") || before.StartsWith("\n"))
                             before = before.Substring(1);
 
                         //verify that the document contains the "before"-text
@@ -631,13 +631,13 @@ namespace WeldaVio.Readers
 
                         // The text may not match exactly after characters were trimmed, so the
                         // range is shifted right at most 5 times until its text equals the first
-                        // length characters of the found text. If the length is greater than the
-                        // found text, Substring throws.
+                        // length characters of the found text. A length greater than the found
+                        // text selects nothing.
                         while (!found && decOffset < 5)
                         {
                             decOffset++;
                             //if the last part of the before string is equal with the end of range
-                            if (before.Substring(0, length) == range.Text)
+                            if (before.Length >= length && before.Substring(0, length) == range.Text)
                             {
                                 range.select();
                                 _lastSelectedWordRange = (IHTMLTxtRange)range;

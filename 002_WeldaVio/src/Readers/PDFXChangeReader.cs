@@ -195,9 +195,7 @@ namespace WeldaVio.Readers
         public override string ReadToCaret()
         {
             string sPDFToCaret = stringGetAllPagesSelection();
-            // FixText returns a new string; its result is not kept here, so the raw selection is
-            // returned.
-            FixText(sPDFToCaret);
+            sPDFToCaret = FixText(sPDFToCaret);
             return sPDFToCaret;
         }
 
@@ -209,14 +207,14 @@ namespace WeldaVio.Readers
         public override string ReadSelection()
         {
             string sPDFSelection = stringGetAllPagesSelection();
-            FixText(sPDFSelection);
+            sPDFSelection = FixText(sPDFSelection);
             return sPDFSelection;
         }
 
         public override string ReadAll()
         {
             string sPDFAll = GetAllText();
-            FixText(sPDFAll);
+            sPDFAll = FixText(sPDFAll);
             return sPDFAll;
         }
 
@@ -272,7 +270,8 @@ namespace WeldaVio.Readers
                 }
 
                 // If the start plus the index runs past the characters of the start page, the
-                // position lies on the next page.
+                // position lies on the next page; otherwise it is on the start page.
+                m_PageLoopOffset = 0;
                 if (m_DictLastSelectionStartIndex[m_LastSelectionStartPage] + startIndex
                     > m_DictPagesChars[m_LastSelectionStartPage])
                 {

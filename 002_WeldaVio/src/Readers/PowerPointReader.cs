@@ -241,16 +241,17 @@ namespace WeldaVio.Readers
 
         /// <summary>
         /// Grows _addedIndex and re-parses until the last character of the pre-caret text is a
-        /// separator. The document is restored with _addedIndex back at 0 only on the empty-text
-        /// path; after a separator match _addedIndex keeps its value.
+        /// separator. The document is then parsed again with _addedIndex back at 0, so later
+        /// reads see the text at the real caret.
         /// </summary>
         public override int CharactersToWordDelimiter()
         {
             if (_powerPointApp == null) { return 0; }
 
             var text = FixNewlines(_preCaretText);
+            // Empty pre-caret text, for example when no shape has the caret, has no word.
+            if (text == "") { return 0; }
             char[] arr = text.ToCharArray();
-            // Throws on empty pre-caret text, for example when no shape has the caret.
             char ch = arr.ElementAt(arr.Length - 1);
             _addedIndex = 0;
 
@@ -262,7 +263,13 @@ namespace WeldaVio.Readers
                     if (ch == Separators.AllSeparators.ElementAt(i))
                     {
                         notFound = false;
-                        return _addedIndex - 1;
+                        int result = _addedIndex - 1;
+                        if (_addedIndex != 0)
+                        {
+                            _addedIndex = 0;
+                            ParseDocument();
+                        }
+                        return result;
                     }
                 }
 
@@ -296,6 +303,8 @@ namespace WeldaVio.Readers
             if (_powerPointApp == null) { return null; }
 
             var text = FixNewlines(_preCaretText);
+            // No shape selected for text editing leaves no text before the caret.
+            if (text == "") { return null; }
             char[] arr = text.ToCharArray();
             char ch = arr.ElementAt(arr.Length - 1);
             int wordStart = 0;

@@ -81,11 +81,13 @@ namespace WeldaVio.TTS
 
 		public void Close()
 		{
-			// This only sets the cancel flag and does not wait; Synthesize checks it between
-			// chunks.
+			// Sets the cancel flag, which Synthesize checks between chunks, and waits until the
+			// running synthesis has stopped using the engine.
 			if (_synthesizing)
 			{
 				CancelSynthesis();
+				while (_synthesizing)
+					System.Threading.Thread.Sleep(10);
 			}
 			if (_instance != null)
 			{
@@ -253,6 +255,10 @@ namespace WeldaVio.TTS
 			}
 			finally
 			{
+				// Cleared and closed on every way out, so a failed synthesis neither blocks the
+				// next one nor keeps the output file locked.
+				_synthesizing = false;
+				fs.Close();
 				if (voiceWrapper != null)
 				{
 					voiceWrapper.Dispose();

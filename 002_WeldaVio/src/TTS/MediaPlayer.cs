@@ -29,6 +29,10 @@ namespace WeldaVio.TTS
         {
             _soundPlayer.Stream.Seek(0, SeekOrigin.Begin);
             _soundPlayer.Stream.Write(buffer, 0, buffer.Length);
+            // The player keeps the sound it loaded first; loading again from the start takes
+            // the new wave.
+            _soundPlayer.Stream.Seek(0, SeekOrigin.Begin);
+            _soundPlayer.Load();
             _soundPlayer.Play();
         }
     }

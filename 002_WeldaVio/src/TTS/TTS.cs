@@ -347,10 +347,15 @@ namespace WeldaVio.TTS
                 stream.Close();
             } catch (WebException)
             {
+                // Nothing was played: listeners are told playback stopped, and Speak returns null.
                 TriggerConnectionError();
+                TriggerPlaybackStopped();
+                throw;
             } catch (Exception ex)
             {
                 Console.WriteLine("PlayMP3 exception: " + ex.Message);
+                TriggerPlaybackStopped();
+                throw;
             }
         }
 
@@ -361,7 +366,7 @@ namespace WeldaVio.TTS
         public void PlayWaveStream(WaveStream stream)
         {
             // Blocks the calling thread, polling every 100 ms, and raises the stopped event
-            // exactly once on each path out.
+            // exactly once on each path out that does not throw.
             using (WaveStream blockAlignedStream = new BlockAlignReductionStream(stream))
             {
                 using (_waveOut = new DirectSoundOut())
@@ -375,14 +380,22 @@ namespace WeldaVio.TTS
                     }
 
                     _isPlaying = true;
-                    _waveOut.Init(blockAlignedStream);
-                    _waveOut.Play();
-
-                    while (_waveOut.PlaybackState != PlaybackState.Stopped) // Keep updating playback state until done playing
+                    // A failing output device still ends the playing state; PlayMp3 reports the
+                    // stop.
+                    try
                     {
-                        Thread.Sleep(100);
+                        _waveOut.Init(blockAlignedStream);
+                        _waveOut.Play();
+
+                        while (_waveOut.PlaybackState != PlaybackState.Stopped) // Keep updating playback state until done playing
+                        {
+                            Thread.Sleep(100);
+                        }
                     }
-                    _isPlaying = false;
+                    finally
+                    {
+                        _isPlaying = false;
+                    }
                 }
             }
             TriggerPlaybackStopped();

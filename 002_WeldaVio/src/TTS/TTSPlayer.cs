@@ -105,7 +105,7 @@ namespace WeldaVio.TTS
         {
             // Copies the player's own cancel flag when it stops, so a cancel seen by the
             // AudioPlayer shows here too.
-            IsCancelled = AudioPlayer.IsCancelled;
+            IsCancelled = ((AudioPlayer)sender).IsCancelled;
         }
 
         public TTSResult Synthesize(string text)
@@ -360,8 +360,12 @@ namespace WeldaVio.TTS
                             };
                             if (canSelect)
                             {
-                                Task.Factory.StartNew(AudioPlayer.Play);
-                                autoResetEvent.WaitOne();
+                                var playTask = Task.Factory.StartNew(AudioPlayer.Play);
+                                // A Play that fails before raising either event ends its task,
+                                // which releases the wait too; its error is thrown here.
+                                WaitHandle.WaitAny(new[] { autoResetEvent, ((IAsyncResult)playTask).AsyncWaitHandle });
+                                if (playTask.IsFaulted)
+                                    playTask.GetAwaiter().GetResult();
                                 Highlight(reader, AudioPlayer, synthesis, sentence, highlightOffset);
                             }
                             else

@@ -128,7 +128,7 @@ namespace WeldaVio.PDFReader.Helpers
 					// When a five word run of the plain text is found further on, the ligature
 					// position jumps there and i is stepped back so the same letter is compared
 					// again.
-					if ((positionOfTestStringInLigature = textWithLigatures.Substring(positionLigW).IndexOf(newText)) != -1)
+					if (newText != null && (positionOfTestStringInLigature = textWithLigatures.Substring(positionLigW).IndexOf(newText)) != -1)
 					{
 						string textBeforeTestString = textWithLigatures.Substring(positionLigW, positionOfTestStringInLigature);
 						string textAfterTestString = text.Substring(i - textBeforeTestString.Length, textBeforeTestString.Length);
@@ -279,8 +279,8 @@ namespace WeldaVio.PDFReader.Helpers
 					Ligature previousLigature = ligatures.LastOrDefault();
 
 					// Adjacent ligature characters are merged into one entry; a gap of one or more
-					// positions starts a new one.
-					if (previousLigature == null || previousLigature.Index < i - 1)
+					// positions after the end of the previous entry starts a new one.
+					if (previousLigature == null || previousLigature.Index + previousLigature.Length < i)
 					{
 						ligatures.Add(new Ligature
 						{
