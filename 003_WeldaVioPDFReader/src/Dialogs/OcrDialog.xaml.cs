@@ -255,7 +255,9 @@ namespace WeldaVio.PDFReader.Dialogs
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            // DragMove needs the left button held.
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
 
         #endregion

@@ -44,7 +44,9 @@ namespace WeldaVio.PDFReader.Dialogs
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            // DragMove needs the left button held.
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -21,8 +21,8 @@ namespace WeldaVio.PDFReader.Extensions
             {
                 Logger.LogExeption(ex, ex.Message);
                 // Falls back to the line of the previous character, for example when the index is
-                // past the page's last character.
-                return pageText.get_CharLineIndex(charIndex - 1);
+                // past the page's last character; the first character has none and is on line 0.
+                return charIndex > 0 ? pageText.get_CharLineIndex(charIndex - 1) : 0;
             }
         }
     }

@@ -21,14 +21,13 @@ namespace WeldaVio.PDFReader.Helpers
 		}
 
 		/// <summary>
-		/// Keys are string hash codes only, so two different text pairs with the same hash share
-		/// one cached map.
+		/// Keyed by the pair of texts itself, so only the same pair shares a cached map.
 		/// </summary>
-		private static Dictionary<int, List<int>> _cache;
+		private static Dictionary<Tuple<string, string>, List<int>> _cache;
 
 		static LigaturesHelper()
 		{
-			_cache = new Dictionary<int, List<int>>();
+			_cache = new Dictionary<Tuple<string, string>, List<int>>();
 		}
 
 		/// <summary>
@@ -36,8 +35,7 @@ namespace WeldaVio.PDFReader.Helpers
 		/// </summary>
 		public static List<int> CreateCharacterMapEdvanced(string textWithLigatures, string text)
 		{
-			// Concatenating both texts means the pair ("ab", "c") hashes the same as ("a", "bc").
-			int hash = (text + textWithLigatures).GetHashCode();
+			var hash = Tuple.Create(text, textWithLigatures);
 			List<int> result;
 
 			if (_cache.TryGetValue(hash, out result))
@@ -248,9 +246,9 @@ namespace WeldaVio.PDFReader.Helpers
 		/// </summary>
 		public static List<int> CreateCharacterMap(string text, string textWithoutLigatures)
 		{
-			// Shares the cache with CreateCharacterMapEdvanced, so equal hashes from either method
-			// return the same list.
-			int hash = (text + textWithoutLigatures).GetHashCode();
+			// Shares the cache with CreateCharacterMapEdvanced, which keys its pairs plain text
+			// first.
+			var hash = Tuple.Create(text, textWithoutLigatures);
 			List<int> result;
 
 			if (_cache.TryGetValue(hash, out result))

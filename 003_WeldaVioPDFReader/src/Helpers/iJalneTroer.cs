@@ -42,7 +42,7 @@ namespace WeldaVio.PDFReader.Helpers
                             // Touching the over content and creating a layer makes the stamper
                             // read the optional content groups, which is where a broken file
                             // fails.
-                            stamper.GetOverContent(0);
+                            stamper.GetOverContent(1);
                             new PdfLayer("test", stamper.Writer);
                         }
                     }

@@ -75,6 +75,11 @@ namespace WeldaVio.PDFReader.OCR
           while (true)
           {
             string ocrStatus = _service.ApiRequests.GetOcrPdfStatus(_ocrFileId);
+            // A cancel that came in while the status was asked for is kept.
+            if (OcrStatus == OcrStatus.Cancelled)
+            {
+              return;
+            }
 
             if (ocrStatus == "QUEUED" || ocrStatus == "STARTED")
             {

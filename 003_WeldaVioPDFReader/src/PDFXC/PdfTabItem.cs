@@ -43,6 +43,7 @@ namespace WeldaVio.PDFReader.PDFXC
 
 		public override void Close()
 		{
+			_callbacks.DocumentModified -= _callbacks_DocumentModified;
 			DocumentRenderer.Close();
 		}
 	}

@@ -465,12 +465,14 @@ namespace WeldaVio.PDFReader.PDFXC
                             Logger.LogExeption(e, e.Message);
                             if (passwordHandler == null)
                             {
+                                doc.Close();
                                 throw;
                             }
 
                             password = passwordHandler(password != null);
                             if (password == null)
                             {
+                                doc.Close();
                                 return null;
                             }
                         }
@@ -981,48 +983,56 @@ namespace WeldaVio.PDFReader.PDFXC
                     var items = new List<uint>();
                     var inMc = false;
                     var mcDepth = 0;
-                    var contents = coreDoc.Pages[i].GetContent(PXC_ContentAccessMode.PXC_CAM_Write);
-                    // Only top-level marked-content sections (depth 1) whose property dictionary
-                    // is of type OCG and carries the given name are collected. Each section is
-                    // collected from its begin item through its matching end item, including any
-                    // nested sections inside it.
-                    for (uint j = 0; j < contents.Items.Count; j++)
+                    IPXC_Content contents;
+                    // Unlocked on every way out of the scan, a failed one too.
+                    try
                     {
-                        var item = contents.Items[j];
-                        if (item.Type == PXC_CIType.PXC_CIType_MCBegin)
+                        contents = coreDoc.Pages[i].GetContent(PXC_ContentAccessMode.PXC_CAM_Write);
+                        // Only top-level marked-content sections (depth 1) whose property dictionary
+                        // is of type OCG and carries the given name are collected. Each section is
+                        // collected from its begin item through its matching end item, including any
+                        // nested sections inside it.
+                        for (uint j = 0; j < contents.Items.Count; j++)
                         {
-                            mcDepth++;
-                            if (mcDepth == 1 && item.MC_Tag != "")
+                            var item = contents.Items[j];
+                            if (item.Type == PXC_CIType.PXC_CIType_MCBegin)
                             {
-                                var mcDict = item.MC_GetDict(out _);
-                                if (mcDict != null
-                                    && mcDict.Dict_GetName("Type") == "OCG"
-                                    && mcDict.Dict_GetString("Name") == ocgName)
+                                mcDepth++;
+                                if (mcDepth == 1 && item.MC_Tag != "")
                                 {
-                                    inMc = true;
+                                    var mcDict = item.MC_GetDict(out _);
+                                    if (mcDict != null
+                                        && mcDict.Dict_GetName("Type") == "OCG"
+                                        && mcDict.Dict_GetString("Name") == ocgName)
+                                    {
+                                        inMc = true;
+                                    }
                                 }
                             }
-                        }
-                        // This check comes after the begin handling and before the end handling,
-                        // so both the opening and closing items of a matching section are
-                        // recorded.
-                        if (inMc)
-                        {
-                            items.Add(j);
-                        }
-
-                        if (item.Type == PXC_CIType.PXC_CIType_MCEnd)
-                        {
-                            if (mcDepth == 1 & inMc)
+                            // This check comes after the begin handling and before the end handling,
+                            // so both the opening and closing items of a matching section are
+                            // recorded.
+                            if (inMc)
                             {
-                                inMc = false;
+                                items.Add(j);
                             }
 
-                            mcDepth--;
+                            if (item.Type == PXC_CIType.PXC_CIType_MCEnd)
+                            {
+                                if (mcDepth == 1 & inMc)
+                                {
+                                    inMc = false;
+                                }
+
+                                mcDepth--;
+                            }
                         }
                     }
+                    finally
+                    {
+                        coreDoc.CosDocument.UnlockDocument();
+                    }
 
-                    coreDoc.CosDocument.UnlockDocument();
                     if (items.Count == 0)
                     {
                         continue;

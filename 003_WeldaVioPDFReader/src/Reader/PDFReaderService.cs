@@ -88,6 +88,7 @@ namespace WeldaVio.PDFReader.Reader
                 // find their tab control.
                 _autoResetEvents.Remove(handle);
                 _pdfTabControls.Remove(handle);
+                _dispatchers.Remove(handle);
             });
         }
 
@@ -319,7 +320,9 @@ namespace WeldaVio.PDFReader.Reader
 
                 for (int i = 0; i < document.ActiveTextEditor.EditCtl.ParaCount; i++)
                 {
-                    if ((startIndex >= charactersCountPerTextIndex) && (startIndex < charactersCountPerTextIndex + document.ActiveTextEditor.EditCtl.get_ParaTextLen(i)))
+                    // The start may equal the paragraph length too, for a start at the end of a
+                    // paragraph or in an empty one.
+                    if ((startIndex >= charactersCountPerTextIndex) && (startIndex <= charactersCountPerTextIndex + document.ActiveTextEditor.EditCtl.get_ParaTextLen(i)))
                     {
                         selectionStart.nPara = i;
                         selectionStart.nChar = startIndex - charactersCountPerTextIndex;

@@ -374,14 +374,16 @@ namespace WeldaVio.PDFReader.Stamping
 
             // Pulls the window back inside Bounds when it grows past the right or bottom edge.
             // This happens only when the window fits, so an oversized window keeps its position.
-            if (Left + ActualWidth > Bounds.Right && ActualWidth <= Bounds.Width)
+            // Bounds is in screen pixels, so it is divided by the zoom to compare with window
+            // units.
+            if (Left + ActualWidth > Bounds.Right / _windowsZoom && ActualWidth <= Bounds.Width / _windowsZoom)
             {
-                Left = Bounds.Right - ActualWidth;
+                Left = Bounds.Right / _windowsZoom - ActualWidth;
             }
 
-            if (Top + ActualHeight > Bounds.Bottom && ActualHeight <= Bounds.Height)
+            if (Top + ActualHeight > Bounds.Bottom / _windowsZoom && ActualHeight <= Bounds.Height / _windowsZoom)
             {
-                Top = Bounds.Bottom - ActualHeight;
+                Top = Bounds.Bottom / _windowsZoom - ActualHeight;
             }
         }
 
