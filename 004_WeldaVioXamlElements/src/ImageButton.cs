@@ -52,8 +52,9 @@ public class ImageButton : Control
         _toolTip = GetTemplateChild<ToolTip>("ToolTip");
         IsEnabledChanged += ImageButton_IsEnabledChanged;
 
-        // Default sets IconBrush to the first recorded brush, or to the DarkGreyBrush resource.
-        IconState = ImageButtonIconStates.Default;
+        // Default sets IconBrush to the first recorded brush, or to the DarkGreyBrush resource; a
+        // button checked before its template came shows ActiveBrush.
+        IconState = IsChecked ? ImageButtonIconStates.Active : ImageButtonIconStates.Default;
         UpdateToolTip();
     }
 
@@ -184,8 +185,9 @@ public class ImageButton : Control
     public static void CheckedChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
     {
         ImageButton imageButton = (ImageButton)dependencyObject;
-        // Checking shows ActiveBrush. Unchecking returns to the Default brush.
-        imageButton.IconState = imageButton.IsChecked ? ImageButtonIconStates.Active : ImageButtonIconStates.Default;
+        // Checking shows ActiveBrush. Unchecking returns to the Default brush. It is also the state
+        // that leaving the button restores, when the change comes while the mouse is over it.
+        imageButton._prevState = imageButton.IconState = imageButton.IsChecked ? ImageButtonIconStates.Active : ImageButtonIconStates.Default;
     }
 
     public static readonly DependencyProperty ToolTipProperty =

@@ -66,9 +66,14 @@ public class LanguageButton : Control
         _arrow.OnApplyTemplate();
         _toolTip = GetTemplateChild<ToolTip>("ToolTip");
 
-        // FindResource throws if no NoLanguage resource is in scope.
+        // FindResource throws if no NoLanguage resource is in scope. A flag or loading state set
+        // before the template came is shown now.
         if (LanguageButtonFlagSource == null)
             LanguageButtonFlagSource = FindResource("NoLanguage") as Viewbox;
+        else
+            _flag.UpdateVectorImageSource(LanguageButtonFlagSource);
+        if (IsLoading)
+            IsLoagingChangedCallback(this, default);
 
         UpdateToolTip();
 
@@ -141,12 +146,12 @@ public class LanguageButton : Control
     public static readonly DependencyProperty LanguageButtonFlagSourceProperty;
 
     /// <summary>
-    /// Requires an applied template, since _flag is only set in OnApplyTemplate.
+    /// Before the template is applied there is no _flag yet; OnApplyTemplate shows the flag then.
     /// </summary>
     private static void Callback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
     {
         var languageButton = (LanguageButton)dependencyObject;
-        languageButton._flag.UpdateVectorImageSource(languageButton.LanguageButtonFlagSource);
+        languageButton._flag?.UpdateVectorImageSource(languageButton.LanguageButtonFlagSource);
     }
     #endregion
 
@@ -177,12 +182,13 @@ public class LanguageButton : Control
     public static readonly DependencyProperty IsLoadingProperty;
 
     /// <summary>
-    /// Same precondition as the flag callback. When loading ends, the arrow comes back only if
-    /// ButtonArrow is set.
+    /// Like the flag callback, it waits for the template. When loading ends, the arrow comes back
+    /// only if ButtonArrow is set.
     /// </summary>
     private static void IsLoagingChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
         var languageButton = (LanguageButton)obj;
+        if (languageButton._flag == null) return;
         if (languageButton.IsLoading)
         {
             languageButton._flag.Visibility = Visibility.Collapsed;

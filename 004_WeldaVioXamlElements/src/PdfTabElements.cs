@@ -275,7 +275,7 @@ namespace WeldaVio.Xaml.Elements
             double height = double.IsPositiveInfinity(availableSize.Height) 
                 ? DefaultMeasureHeight : availableSize.Height;
 
-            Size desiredSize = new Size(LeftMargin, availableSize.Height);
+            Size desiredSize = new Size(LeftMargin, height);
 
             foreach (UIElement uiElement in Children)
             {

@@ -26,8 +26,10 @@ public partial class PasswordDialog
 
     private void Window_MouseDown(object sender, MouseButtonEventArgs e)
     {
-        // With WindowStyle None there is no title bar, so the window drags from anywhere.
-        DragMove();
+        // With WindowStyle None there is no title bar, so the window drags from anywhere, with
+        // the left button, which DragMove needs held.
+        if (e.ChangedButton == MouseButton.Left)
+            DragMove();
     }
 
     private void Window_Activated(object sender, EventArgs e)
