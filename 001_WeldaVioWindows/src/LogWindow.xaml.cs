@@ -57,7 +57,9 @@ namespace WeldaVio.Windows {
             _rendered = true;
 
             // The copy lets the UI thread build controls without iterating the live list.
-            var logEntries = _logEntries.ToArray().ToList();
+            List<string> logEntries;
+            lock (_logEntries)
+                logEntries = _logEntries.ToArray().ToList();
 
             // Background priority lets input and layout run before the redraw.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => {
@@ -88,14 +90,18 @@ namespace WeldaVio.Windows {
         }
 
         private void _weldaVioService_OnLogEntryAdded(object sender, LogEventArgs e) {
-            _logEntries.Add(e.Message);
-            // At 201 entries, 201 - 200 + 1 = 2 are removed, leaving the newest 199.
-            if (_logEntries.Count() > 200) _logEntries.RemoveRange(0, _logEntries.Count() - 200 + 1);
+            // Entries come from any thread, so the list is changed and copied under its lock.
+            lock (_logEntries) {
+                _logEntries.Add(e.Message);
+                // At 201 entries, 201 - 200 + 1 = 2 are removed, leaving the newest 199.
+                if (_logEntries.Count() > 200) _logEntries.RemoveRange(0, _logEntries.Count() - 200 + 1);
+            }
             _rendered = false;
         }
 
         private void ClickClear(object sender, RoutedEventArgs e) {
-            _logEntries.Clear();
+            lock (_logEntries)
+                _logEntries.Clear();
             // Forces the emptied list to be drawn at once instead of waiting for the next poll.
             _rendered = false;
             RenderLogEntries();

@@ -481,7 +481,11 @@ namespace WeldaVio.Windows
                 return;
             }
 
-            MoveOutputFile();
+            if (!MoveOutputFile())
+            {
+                Reset();
+                return;
+            }
             PerformingCanvas.Visibility = Visibility.Collapsed;
             PerformingBorder.Visibility = Visibility.Collapsed;
             Progressbar.IsIndeterminate = false;
@@ -626,7 +630,11 @@ namespace WeldaVio.Windows
             SaveAsGrid.Visibility = Visibility.Collapsed;
             FinishGrid.Visibility = Visibility.Visible;
             TransitionButton3.IsChecked = true;
-            MoveOutputFile();
+            if (!MoveOutputFile())
+            {
+                Reset();
+                return;
+            }
             _ocrRunning = false;
         }
 
@@ -712,7 +720,11 @@ namespace WeldaVio.Windows
             OcrStatusLabel.Content = Translations.Merging_files_into_one;
             _tmpPath = Path.Combine(_OCRedFilesDirectory, "tmp");
             MergeTxt(ocrFiles, _tmpPath);
-            MoveOutputFile();
+            if (!MoveOutputFile())
+            {
+                Reset();
+                return;
+            }
             Progressbar.Value = progress + 5;
             OcrProgressLabel.Content = (progress + 5) + "%";
             PerformingCanvas.Visibility = Visibility.Collapsed;
@@ -723,16 +735,29 @@ namespace WeldaVio.Windows
             _ocrRunning = false;
         }
 
-        private void MoveOutputFile()
+        /// <summary>
+        /// False, after telling the user, when the result cannot be put at the chosen path, for
+        /// example a destination in use or a result that is missing.
+        /// </summary>
+        private bool MoveOutputFile()
         {
-            // File.Move throws when the destination exists, so an existing file at the chosen path
-            // is deleted first.
-            if (File.Exists(_outputFilePath))
+            try
             {
-                File.Delete(_outputFilePath);
-            }
+                // File.Move throws when the destination exists, so an existing file at the chosen
+                // path is deleted first.
+                if (File.Exists(_outputFilePath))
+                {
+                    File.Delete(_outputFilePath);
+                }
 
-            File.Move(_tmpPath, _outputFilePath);
+                File.Move(_tmpPath, _outputFilePath);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, Translations.Cannot_save_no_permission_or_file_in_use + " (" + ex.Message + ")", Translations.Error);
+                return false;
+            }
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -52,14 +52,13 @@ namespace WeldaVio.Windows
       else
       {
         // While a reconnect is running the window stays open so its outcome is shown. Invoke
-        // blocks the raising thread until the window is hidden.
-        if (IsVisible && !_checkingConnection)
+        // blocks the raising thread until the window is hidden; the window is looked at on its
+        // own thread.
+        Dispatcher.Invoke(new Action(() =>
         {
-          Dispatcher.Invoke(new Action(() =>
-          {
+          if (IsVisible && !_checkingConnection)
             Hide();
-          }));
-        }
+        }));
       }
     }
 

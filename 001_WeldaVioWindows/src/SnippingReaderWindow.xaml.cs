@@ -225,6 +225,17 @@ namespace WeldaVio.Windows
                         }
                     }
                 }
+                catch (Exception ex)
+                {
+                    // A failed OCR, image save or read of its result returns the window to the
+                    // start and says why.
+                    _status = SnippingStatus.Ready;
+                    Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        UpdateWindow();
+                        MessageBox.Show(this, string.Format(Translations.Unexpected_error_with_code, ex.Message), Translations.Error);
+                    }));
+                }
                 finally
                 {
                     File.Delete(text);

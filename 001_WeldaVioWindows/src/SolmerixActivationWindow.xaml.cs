@@ -119,13 +119,13 @@ namespace WeldaVio.Windows
 				}
 				catch (Exception e)
 				{
+					// Without a connection the window says so and takes input again.
 					if (e is NoInternetConnectionException || e is WebException)
 					{
-						return;
+						errorMessage = Translations.Function_not_available_offline;
 					}
-
 					// Server error codes arrive as the exception message and are matched exactly.
-					switch (e.Message)
+					else switch (e.Message)
 					{
 						case "LICENSE_LICENSE_KEY_INVALID":
 						case "LICENSE_APPLICATION_INVALID":

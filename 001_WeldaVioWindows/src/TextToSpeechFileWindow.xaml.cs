@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
@@ -113,10 +114,11 @@ namespace WeldaVio.Windows
         }
 
         /// <summary>
-        /// This whole handler runs on the UI thread. The file is written only after the complete
-        /// result has been obtained.
+        /// This handler runs on the UI thread; synthesis and download run on a worker while the
+        /// window shows its progress. The file is written only after the complete result has
+        /// been obtained.
         /// </summary>
-        private void StartButton_Click(object sender, RoutedEventArgs e)
+        private async void StartButton_Click(object sender, RoutedEventArgs e)
         {
             _status = TTSStatus.Creating;
             UpdateWindow();
@@ -137,7 +139,7 @@ namespace WeldaVio.Windows
             var filePath = CreateFilePath();
             try
             {
-                using (var result = _service.Synthesize(text))
+                using (var result = await Task.Run(() => _service.Synthesize(text)))
                 {
                     // we need to set an extension based on the response
                     // ELSE we get that windows has no idea what to do with the file
@@ -147,7 +149,7 @@ namespace WeldaVio.Windows
                     {
                         using (var wc = new WebClient())
                         {
-                            wc.DownloadFile((result as UriTTSResult).Uri, filePath);
+                            await wc.DownloadFileTaskAsync((result as UriTTSResult).Uri, filePath);
                         }
                     }
                     else if (result is StreamTTSResult)

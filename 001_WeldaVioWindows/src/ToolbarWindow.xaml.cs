@@ -564,12 +564,13 @@ namespace WeldaVio.Windows
                             
                             // A TopMost owner form makes the message box appear above other
                             // applications' windows.
-                            System.Windows.Forms.MessageBox.Show(
-                                new Form { TopMost = true },
-                                message,
-                                messageBoxTitle,
-                                MessageBoxButtons.OK,
-                                MessageBoxIcon.Information);
+                            using (var owner = new Form { TopMost = true })
+                                System.Windows.Forms.MessageBox.Show(
+                                    owner,
+                                    message,
+                                    messageBoxTitle,
+                                    MessageBoxButtons.OK,
+                                    MessageBoxIcon.Information);
                         }
 
                         // Cleared whether or not the message was shown, so the next press reads

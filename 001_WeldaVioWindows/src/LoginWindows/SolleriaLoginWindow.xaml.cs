@@ -239,10 +239,11 @@ namespace WeldaVio.Windows.LoginWindows
     {
       if (e.Key == Key.Enter)
       {
-        // Focus Password input if it's empty, otherwise Login.
+        // Focus Password input if it's empty, otherwise Login, as the login button does only
+        // with a username.
         if (Password.IsPasswordNullOrEmpty)
           Keyboard.Focus(Password);
-        else
+        else if (!Username.IsContentNullOrEmpty)
           Login();
       }
     }

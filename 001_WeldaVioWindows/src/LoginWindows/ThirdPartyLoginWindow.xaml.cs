@@ -147,7 +147,7 @@ namespace WeldaVio.Windows.LoginWindows
 
           // The page text is URL-escaped JSON; on failure its "errorCode" is reported. Empty text
           // is reported as a failure with an empty message.
-          string str = ((DispHTMLInputElement)doc.documentElement).innerText;
+          string str = doc.documentElement.innerText;
           if (!string.IsNullOrEmpty(str))
           {
             str = Uri.UnescapeDataString(str);

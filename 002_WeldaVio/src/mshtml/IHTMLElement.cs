@@ -8,5 +8,7 @@ namespace WeldaVio.mshtml
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B")]
     public interface IHTMLElement
     {
+        [DispId(-2147417085)]
+        string innerText { [DispId(-2147417085)] get; [DispId(-2147417085)] set; }
     }
 }
