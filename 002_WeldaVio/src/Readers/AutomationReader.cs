@@ -375,8 +375,7 @@ namespace WeldaVio.Readers
                 else
                 {
                     SetCursorPosition(index);
-                    // Characters that SendKeys reads as commands are typed as themselves.
-                    SendKeys.SendWait(Regex.Replace(text, @"[+^%~(){}\[\]]", "{$0}"));
+                    SendKeys.SendWait(SendKeysLiteral(text));
                 }
             }
             catch (Exception)
@@ -403,13 +402,22 @@ namespace WeldaVio.Readers
                     SetCursorPosition(startIndex + length);
                     // Selects length characters leftwards from the end of the span with
                     // Shift+Left, then types the replacement over it.
-                    SendKeys.SendWait("+{LEFT " + length + "}" + Regex.Replace(replacement, @"[+^%~(){}\[\]]", "{$0}"));
+                    SendKeys.SendWait("+{LEFT " + length + "}" + SendKeysLiteral(replacement));
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("AutomationReader ReplaceText exception: " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// Wraps the characters that SendKeys reads as commands in braces, so they are typed as
+        /// themselves.
+        /// </summary>
+        private static string SendKeysLiteral(string text)
+        {
+            return Regex.Replace(text, @"[+^%~(){}\[\]]", "{$0}");
         }
 
         private string FixCR(string text)
