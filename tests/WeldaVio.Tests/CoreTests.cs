@@ -112,6 +112,26 @@ namespace WeldaVio.Tests
             Assert.Equal("lang_sv_se.dat", OfflineContentHelper.GetVoiceLangFilename("sv_se_nils"));
             Assert.Equal("vox_sv_se_nils22i", OfflineContentHelper.GetVoiceVoxFilename("sv_se_nils"));
         }
+
+        [Fact]
+        public void VoiceLinkIsBuiltWhenTheHelperIsTheFirstTypeTouched()
+        {
+            // As in the stand-in's process: a fresh domain whose first touch is the helper.
+            var domain = AppDomain.CreateDomain("helper-first", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(BuildVoiceLink);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void BuildVoiceLink()
+        {
+            Assert.StartsWith("http://", OfflineContentHelper.GetVoiceDownloadUrl("da_naja"));
+        }
     }
 
     public class NlpTests

@@ -9,8 +9,8 @@ namespace WeldaVio.OfflineContent
 	public static class OfflineContentHelper
 	{
 		// Content and voice libraries are fetched over HTTPS; the scheme setting of the web service
-		// (WeldaVioScheme) applies here too.
-		private static string _downloadUrl = WeldaVioService.WELDAVIO_SCHEME + "://downloads.contentserver.example/get.php";
+		// (WeldaVioScheme) applies here too. Read on use, as WeldaVioService's statics read this class.
+		private static string _downloadUrl { get { return WeldaVioService.WELDAVIO_SCHEME + "://downloads.contentserver.example/get.php"; } }
 		private static string _downloadSecret = "YOUR_DOWNLOAD_SECRET";
 
 		/// <summary>
