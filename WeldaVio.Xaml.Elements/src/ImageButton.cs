@@ -123,7 +123,7 @@ public class ImageButton : Control
     /// </summary>
     private Brush _initialIconBrush;
     public static readonly DependencyProperty IconBrushProperty =
-        DependencyProperty.Register("IconBrush", typeof(Brush), typeof(ImageButton), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, Callback2));
+        DependencyProperty.Register("IconBrush", typeof(Brush), typeof(ImageButton), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, IconBrushChangedCallback));
 
     public Brush IconBrush
     {
@@ -146,7 +146,7 @@ public class ImageButton : Control
     /// Records only while _initialIconBrush is still null, so later state brushes never overwrite
     /// it.
     /// </summary>
-    private static void Callback2(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+    private static void IconBrushChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
     {
         ImageButton imageButton = (ImageButton)dependencyObject;
         if (imageButton._initialIconBrush == null)
@@ -254,7 +254,7 @@ public class ImageButton : Control
         IconState = ImageButtonIconStates.Active;
         // Click fires only when a release follows a press seen by this control. A release after
         // dragging onto the button does not raise it.
-        _wasMouseDowned = true;
+        _wasMouseDown = true;
         base.OnMouseLeftButtonDown(e);
     }
 
@@ -265,10 +265,10 @@ public class ImageButton : Control
         IconState = ImageButtonIconStates.MouseOver;
         base.OnMouseLeftButtonUp(e);
 
-        if (_wasMouseDowned)
+        if (_wasMouseDown)
         {
             OnClick();
-            _wasMouseDowned = false;
+            _wasMouseDown = false;
         }
     }
 
@@ -286,8 +286,7 @@ public class ImageButton : Control
 
     protected virtual void OnClick()
     {
-        RoutedEventArgs args = new RoutedEventArgs(ClickEvent, this);
-        RaiseEvent(args);
+        RaiseEvent(new RoutedEventArgs(ClickEvent, this));
     }
 
     private
@@ -307,7 +306,7 @@ public class ImageButton : Control
         base.OnMouseLeave(e);
     }
 
-    bool _wasMouseDowned = false;
+    bool _wasMouseDown = false;
 
     static ImageButton()
     {

@@ -28,11 +28,11 @@ public class LanguageButton : Control
         // back to a bound source.
         LanguageButtonFlagSourceProperty =
            DependencyProperty.Register("LanguageButtonFlagSource", typeof(Viewbox), typeof(LanguageButton),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, Callback));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, LanguageButtonFlagSourceChangedCallback));
 
         IsLoadingProperty =
             DependencyProperty.Register("IsLoading", typeof(bool), typeof(LanguageButton),
-                new PropertyMetadata(false, IsLoagingChangedCallback));
+                new PropertyMetadata(false, IsLoadingChangedCallback));
 
         IsCheckedProperty =
             DependencyProperty.Register("IsChecked", typeof(bool), typeof(LanguageButton),
@@ -73,7 +73,7 @@ public class LanguageButton : Control
         else
             _flag.UpdateVectorImageSource(LanguageButtonFlagSource);
         if (IsLoading)
-            IsLoagingChangedCallback(this, default);
+            IsLoadingChangedCallback(this, default);
 
         UpdateToolTip();
 
@@ -148,7 +148,7 @@ public class LanguageButton : Control
     /// <summary>
     /// Before the template is applied there is no _flag yet; OnApplyTemplate shows the flag then.
     /// </summary>
-    private static void Callback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+    private static void LanguageButtonFlagSourceChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
     {
         var languageButton = (LanguageButton)dependencyObject;
         languageButton._flag?.UpdateVectorImageSource(languageButton.LanguageButtonFlagSource);
@@ -185,7 +185,7 @@ public class LanguageButton : Control
     /// Like the flag callback, it waits for the template. When loading ends, the arrow comes back
     /// only if ButtonArrow is set.
     /// </summary>
-    private static void IsLoagingChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+    private static void IsLoadingChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
         var languageButton = (LanguageButton)obj;
         if (languageButton._flag == null) return;

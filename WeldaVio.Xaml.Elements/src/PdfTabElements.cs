@@ -101,7 +101,7 @@ namespace WeldaVio.Xaml.Elements
         /// Selection changes re-measure and re-arrange the parent panel and redraw the tab.
         /// </summary>
         public static readonly DependencyProperty IsSelectedProperty =
-            Selector.IsSelectedProperty.AddOwner(typeof(PdfTabItemControl),new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange | FrameworkPropertyMetadataOptions.AffectsRender));
+            Selector.IsSelectedProperty.AddOwner(typeof(PdfTabItemControl),new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsParentMeasure | FrameworkPropertyMetadataOptions.AffectsParentArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 
         public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
 
@@ -188,11 +188,11 @@ namespace WeldaVio.Xaml.Elements
                 // this returns null and the walk repeats.
                 if (_parent != null) return _parent;
 
-                DependencyObject wk = this;
-                while (wk != null && !(wk is PdfTabControl))
-                    wk = VisualTreeHelper.GetParent(wk);
+                DependencyObject ancestor = this;
+                while (ancestor != null && !(ancestor is PdfTabControl))
+                    ancestor = VisualTreeHelper.GetParent(ancestor);
 
-                _parent = wk as PdfTabControl;
+                _parent = ancestor as PdfTabControl;
                 return _parent;
             }
         }

@@ -300,9 +300,9 @@ public class ToolbarButton : Control
     /// Passing true flips loading on and off on alternate calls; passing false always ends it. The
     /// missing-part checks let this run before the template is applied.
     /// </summary>
-    public void ToggleIcon(bool EnableLoading = false)
+    public void ToggleIcon(bool enableLoading = false)
     {
-        IsLoading = EnableLoading && !IsLoading;
+        IsLoading = enableLoading && !IsLoading;
 
         if (IsLoading)
         {
