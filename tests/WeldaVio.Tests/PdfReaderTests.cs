@@ -21,11 +21,11 @@ namespace WeldaVio.Tests
         [Fact]
         public void LigatureMapSendsBothLettersOfALigatureToOneGlyph()
         {
-            Assert.Equal(new[] { 0, 0, 1, 2 }, LigaturesHelper.CreateCharacterMapEdvanced("\uFB01ne", "fine"));
-            Assert.Equal(new[] { 0, 1, 2 }, LigaturesHelper.CreateCharacterMapEdvanced("abc", "abc"));
+            Assert.Equal(new[] { 0, 0, 1, 2 }, LigaturesHelper.CreateCharacterMapAdvanced("\uFB01ne", "fine"));
+            Assert.Equal(new[] { 0, 1, 2 }, LigaturesHelper.CreateCharacterMapAdvanced("abc", "abc"));
 
             // A mismatch with fewer than five words left still maps the words after it.
-            var map = LigaturesHelper.CreateCharacterMapEdvanced("a XY de", "a bc de");
+            var map = LigaturesHelper.CreateCharacterMapAdvanced("a XY de", "a bc de");
             Assert.Equal(7, map.Count);
             Assert.Equal(new[] { 5, 6 }, map.Skip(5));
 
@@ -156,8 +156,8 @@ namespace WeldaVio.Tests
             var input = WritePdf("in.pdf", 2);
             var output = Path.Combine(Path.GetDirectoryName(input), "out.pdf");
 
-            Assert.True(iJalneTroer.IsOCGValid(input));
-            iJalneTroer.CopyPdf(input, output);
+            Assert.True(iTextHelper.IsOCGValid(input));
+            iTextHelper.CopyPdf(input, output);
 
             var reader = new PdfReader(output);
             Assert.Equal(2, reader.NumberOfPages);

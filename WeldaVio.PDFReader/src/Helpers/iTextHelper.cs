@@ -7,7 +7,7 @@ using iTextSharp.text.pdf;
 
 namespace WeldaVio.PDFReader.Helpers
 {
-    public class iJalneTroer
+    public class iTextHelper
     {
         /// <summary>
         /// Checks if OCG can be decoded for the given PDF file. Optionally the password is used as well.

@@ -693,7 +693,7 @@ namespace WeldaVio.PDFReader.Reader
 
         private int ConvertIndexLigatureToNonLigature(DocumentTextInfo documentTextInfo, int index, ConvertIndexRoundDirection convertIndexRoundDirection)
         {
-            List<int> dictionary = LigaturesHelper.CreateCharacterMapEdvanced(documentTextInfo.TextWithLigatures, documentTextInfo.Text);
+            List<int> dictionary = LigaturesHelper.CreateCharacterMapAdvanced(documentTextInfo.TextWithLigatures, documentTextInfo.Text);
             int result;
             if (convertIndexRoundDirection == ConvertIndexRoundDirection.Floor)
                 result = dictionary.FindIndex(i => i == index);
@@ -704,9 +704,8 @@ namespace WeldaVio.PDFReader.Reader
 
         private int ConvertIndexNonLigatureToLigature(DocumentTextInfo documentTextInfo, int index)
         {
-            List<int> dictionary = LigaturesHelper.CreateCharacterMapEdvanced(documentTextInfo.TextWithLigatures, documentTextInfo.Text);
-            int result = dictionary[index];
-            return result;
+            List<int> dictionary = LigaturesHelper.CreateCharacterMapAdvanced(documentTextInfo.TextWithLigatures, documentTextInfo.Text);
+            return dictionary[index];
         }
     }
 }

@@ -71,7 +71,7 @@ namespace WeldaVio.PDFReader.PDFXC
 			try
 			{
 				// The password overload is called only when HasPassword is true.
-				this.IsOcgValid = this.HasPassword ? Helpers.iJalneTroer.IsOCGValid(this.FilePath, this.Password) : Helpers.iJalneTroer.IsOCGValid(this.FilePath);
+				this.IsOcgValid = this.HasPassword ? Helpers.iTextHelper.IsOCGValid(this.FilePath, this.Password) : Helpers.iTextHelper.IsOCGValid(this.FilePath);
 			}
 			catch (Exception ex)
 			{

@@ -33,12 +33,12 @@ namespace WeldaVio.PDFReader.Helpers
 		/// <summary>
 		/// Creating list of index, where index is new index for ligature text, this is made for skipping characters with same index numbers
 		/// </summary>
-		public static List<int> CreateCharacterMapEdvanced(string textWithLigatures, string text)
+		public static List<int> CreateCharacterMapAdvanced(string textWithLigatures, string text)
 		{
-			var hash = Tuple.Create(text, textWithLigatures);
+			var key = Tuple.Create(text, textWithLigatures);
 			List<int> result;
 
-			if (_cache.TryGetValue(hash, out result))
+			if (_cache.TryGetValue(key, out result))
 				return result;
 
 			result = new List<int>();
@@ -197,7 +197,7 @@ namespace WeldaVio.PDFReader.Helpers
 				//Ignore
 			}
 
-			_cache.Add(hash, result);
+			_cache.Add(key, result);
 
 			return result;
 		}
@@ -246,12 +246,12 @@ namespace WeldaVio.PDFReader.Helpers
 		/// </summary>
 		public static List<int> CreateCharacterMap(string text, string textWithoutLigatures)
 		{
-			// Shares the cache with CreateCharacterMapEdvanced, which keys its pairs plain text
+			// Shares the cache with CreateCharacterMapAdvanced, which keys its pairs plain text
 			// first.
-			var hash = Tuple.Create(text, textWithoutLigatures);
+			var key = Tuple.Create(text, textWithoutLigatures);
 			List<int> result;
 
-			if (_cache.TryGetValue(hash, out result))
+			if (_cache.TryGetValue(key, out result))
 				return result;
 
 			result = new List<int>();
@@ -373,7 +373,7 @@ namespace WeldaVio.PDFReader.Helpers
 				}
 			}
 
-			_cache.Add(hash, result);
+			_cache.Add(key, result);
 
 			return result;
 		}

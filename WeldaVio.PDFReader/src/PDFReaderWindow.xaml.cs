@@ -219,7 +219,7 @@ namespace WeldaVio.PDFReader
             if (tab == null)
                 return;
             var stamp = new Stamp { Text = "", Page = SDKWrapper.CurrentPageNumber(tab.DocumentPath) + 1, X = 72, Y = 72, Width = 200, Height = 40, FontSize = 12 };
-            var stampView = new StampView(tab.DocumentPath, _callbacks, stamp, SDKWrapper.Pagesview(tab.DocumentPath)) { Owner = this };
+            var stampView = new StampView(tab.DocumentPath, _callbacks, stamp, SDKWrapper.PagesView(tab.DocumentPath)) { Owner = this };
             stampView.Bounds = SDKWrapper.GetScreenPageViewBounds(tab.DocumentPath, stamp.Page - 1);
             stampView.Show();
             stampView.FocusContent();

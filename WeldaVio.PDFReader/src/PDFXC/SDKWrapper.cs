@@ -133,7 +133,7 @@ namespace WeldaVio.PDFReader.PDFXC
             return null;
         }
 
-        public static IPXV_PagesView Pagesview(string filePath)
+        public static IPXV_PagesView PagesView(string filePath)
         {
             return GetDocumentFromFilePath(filePath).ActiveView.PagesView;
         }
@@ -660,7 +660,7 @@ namespace WeldaVio.PDFReader.PDFXC
 
         public static Rect GetScreenPageViewBounds(string filePath, int page)
         {
-            var pagesView = Pagesview(filePath);
+            var pagesView = PagesView(filePath);
             var rcPageR = GetPageViewBounds(pagesView, page);
             pagesView.Obj.ClientRectToScreen(ref rcPageR, out var rcScreen);
             // Edges are converted to position and size. For example, left 10, top 20, right 110,
