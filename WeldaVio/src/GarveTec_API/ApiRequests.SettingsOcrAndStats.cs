@@ -148,13 +148,13 @@ namespace WeldaVio.GarveTec_API
                    
                     // The result is written next to the source as "<name>_OCRed.pdf", whatever the
                     // case of the source's extension, so it never overwrites the source.
-                    SendOCRLoadDownFileReQuest(Path.ChangeExtension(filePath, null) + "_OCRed.pdf", outPutPathParam);
+                    SendOCRDownloadFileRequest(Path.ChangeExtension(filePath, null) + "_OCRed.pdf", outPutPathParam);
 
 
                     // The server copy is removed only after the download call returns; if reading
                     // "data" or the download throws, the catch below skips this and the file stays
                     // on the server.
-                    SendOCRDeleteFileReQuest(outPutPathParam);
+                    SendOCRDeleteFileRequest(outPutPathParam);
                 }
                 catch (Exception ex)
                 {
@@ -172,7 +172,7 @@ namespace WeldaVio.GarveTec_API
             }
         }
 
-        private void SendOCRDeleteFileReQuest(JObject parameters = null)
+        private void SendOCRDeleteFileRequest(JObject parameters = null)
         {
             //this method deletes the pdf file on the server.
             string Url = "https://ocr.textservice.example/ocr/removeFile";
@@ -351,7 +351,7 @@ namespace WeldaVio.GarveTec_API
         /// Streams the processed file to outputFilePath in 8192-byte chunks; File.Create truncates
         /// any existing file at that path. Returns false only on a WebException.
         /// </summary>
-        private bool SendOCRLoadDownFileReQuest(string outputFilePath, JObject parameters = null)
+        private bool SendOCRDownloadFileRequest(string outputFilePath, JObject parameters = null)
         {
             //this method load the file down from the server
             //and saves it locally to the harddisk

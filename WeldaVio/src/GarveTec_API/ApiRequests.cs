@@ -126,8 +126,7 @@ namespace WeldaVio.GarveTec_API
                     // The new session id is stored before the user is parsed. Later requests send
                     // it through WebRequestFactory.
                     ConfigurationManager.Configuration.SessionId = (string)jResult["data"]["sessionId"];
-                    UserInfo userInfo = UserInfoFromJson((JObject)jResult["data"]["user"]);
-                    return userInfo;
+                    return UserInfoFromJson((JObject)jResult["data"]["user"]);
                 }
                 else
                 {
@@ -157,8 +156,7 @@ namespace WeldaVio.GarveTec_API
             else
             {
                 ConfigurationManager.Configuration.SessionId = (string)jResult["data"]["sessionId"];
-                UserInfo userInfo = UserInfoFromJson((JObject)jResult["data"]["user"]);
-                return userInfo;
+                return UserInfoFromJson((JObject)jResult["data"]["user"]);
             }
         }
 
@@ -724,8 +722,6 @@ namespace WeldaVio.GarveTec_API
                 );
             }
 
-            string text2 = text;
-
             JObject jParams = new JObject();
             jParams.Add("voice", voice);
             jParams.Add("text", text);
@@ -761,10 +757,10 @@ namespace WeldaVio.GarveTec_API
                 }
             }
 
-            _ttsCachedResults.Add(new TTSCachedResult((string)jResult["data"]["url"], voice, text2, prosodyRate, ttsMarks));
+            _ttsCachedResults.Add(new TTSCachedResult((string)jResult["data"]["url"], voice, text, prosodyRate, ttsMarks));
 
             return new UriTTSResult(
-                text2,
+                text,
                 ttsMarks,
                 TTS.Codec.MP3,
                 new Uri((string)jResult["data"]["url"])
@@ -967,7 +963,7 @@ namespace WeldaVio.GarveTec_API
 
                 JObject jResult = new JObject();
                 jResult.Add("fileId", fileUrl);
-                SendOCRLoadDownFileReQuest(outputfile, jResult);
+                SendOCRDownloadFileRequest(outputfile, jResult);
                 SendRequest("ocr", "removeFile", jResult);
             }
             catch (WebException)
@@ -977,7 +973,7 @@ namespace WeldaVio.GarveTec_API
             }
         }
 
-        private bool SendOCRLoadDownFileReQuest(string outputFilePath, JObject parameters = null)
+        private bool SendOCRDownloadFileRequest(string outputFilePath, JObject parameters = null)
         {
             var url = WeldaVioService.WELDAVIO_SCHEME + "://" + "services." + WeldaVioService.WELDAVIO_HOST + "/" + "ocr" + "/" + "getFile";
 

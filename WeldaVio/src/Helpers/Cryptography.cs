@@ -20,8 +20,7 @@ namespace WeldaVio.Helpers
             var hashBytes = md5.ComputeHash(input);
 
             // Convert the byte array to hexadecimal string
-            var sb = BitConverter.ToString(hashBytes).Replace("-", String.Empty).ToLower();
-            return sb;
+            return BitConverter.ToString(hashBytes).Replace("-", String.Empty).ToLower();
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace WeldaVio.Helpers
         private WeldaVioService _service;
 
         // Download list status stream.
-        private FileStream _downloadQeueFile;
+        private FileStream _downloadQueueFile;
 
         // Name of the file holding the download queue.
         private string _downloadQueueFilename = "DownloadQueue.csv";
@@ -119,7 +119,7 @@ namespace WeldaVio.Helpers
 
             // The queue file stays open for the manager's lifetime and is rewritten in place by
             // StoreDownloadQueue. OpenOrCreate gives an empty queue on first run.
-            _downloadQeueFile = File.Open(Path.Combine(weldaVioDataFolder, _downloadQueueFilename), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            _downloadQueueFile = File.Open(Path.Combine(weldaVioDataFolder, _downloadQueueFilename), FileMode.OpenOrCreate, FileAccess.ReadWrite);
             DownloadQueue = new List<DownloadItem>();
             GetDownloadQueue();
         }
@@ -371,14 +371,14 @@ namespace WeldaVio.Helpers
         {
             // The Read loop runs until the whole file is in the buffer, since one Read call may
             // return fewer bytes than asked.
-            byte[] bytes = new byte[_downloadQeueFile.Length];
+            byte[] bytes = new byte[_downloadQueueFile.Length];
             int numBytesToRead = 0;
             int numBytesRead = 0;
 
-            _downloadQeueFile.Seek(0, SeekOrigin.Begin);
+            _downloadQueueFile.Seek(0, SeekOrigin.Begin);
 
             //Reads the whole file.
-            while ((numBytesToRead = _downloadQeueFile.Read(bytes, numBytesRead, (int)_downloadQeueFile.Length - numBytesRead)) > 0)
+            while ((numBytesToRead = _downloadQueueFile.Read(bytes, numBytesRead, (int)_downloadQueueFile.Length - numBytesRead)) > 0)
             {
                 numBytesRead += numBytesToRead;
             }
@@ -437,11 +437,11 @@ namespace WeldaVio.Helpers
                 }
 
                 byte[] info = Encoding.UTF8.GetBytes(output);
-                _downloadQeueFile.Seek(0, SeekOrigin.Begin);
-                _downloadQeueFile.Write(info, 0, info.Length);
+                _downloadQueueFile.Seek(0, SeekOrigin.Begin);
+                _downloadQueueFile.Write(info, 0, info.Length);
                 // Truncating after the write drops stale bytes when the new text is shorter. If 60 old
                 // bytes are overwritten by 40, no 20-byte tail is left for the next load to parse.
-                _downloadQeueFile.SetLength(info.Length);
+                _downloadQueueFile.SetLength(info.Length);
 
                 return true;
             }

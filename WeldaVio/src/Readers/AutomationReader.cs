@@ -315,13 +315,13 @@ namespace WeldaVio.Readers
 
                 try
                 {
-                    string text1 = range.GetText(-1);
+                    string selectedText = range.GetText(-1);
                     range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Document, -1);
-                    string text2 = range.GetText(-1);
+                    string textFromDocumentStart = range.GetText(-1);
                     // Length of the whole document before the selection: expanding Start to the
                     // document start adds exactly that prefix. Example: selection "cd" (2) grows
                     // to "abcd" (4), so the start is 2.
-                    int length = text2.Length - text1.Length;
+                    int length = textFromDocumentStart.Length - selectedText.Length;
                     // Collapses the start back onto the original start so the range again covers
                     // only the selection; the moved range is not used afterwards.
                     range.MoveEndpointByUnit(TextPatternRangeEndpoint.Start, TextUnit.Character, length); 

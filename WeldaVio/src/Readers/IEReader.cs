@@ -106,8 +106,7 @@ namespace WeldaVio.Readers
                     string enDictTextBeforeCursor = (string)BindingWrapper.GetProperty(textrangeElement, "text");
                     int strTextBeforeCursorLength = TextBeforeCursor != null ? TextBeforeCursor.Length : 0;
                     int strEntireDictTextBeforeCursorLength = enDictTextBeforeCursor != null ? enDictTextBeforeCursor.Length : 0;
-                    int cursor = strEntireDictTextBeforeCursorLength - strTextBeforeCursorLength;
-                    return cursor;
+                    return strEntireDictTextBeforeCursorLength - strTextBeforeCursorLength;
                 }
                 catch (Exception e)
                 {
