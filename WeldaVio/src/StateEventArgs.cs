@@ -2,6 +2,9 @@ using System;
 
 namespace WeldaVio
 {
+  /// <summary>
+  /// Carries a State value to event handlers.
+  /// </summary>
   public class StateEventArgs : EventArgs
   {
     /// <summary>
@@ -14,6 +17,9 @@ namespace WeldaVio
       _state = state;
     }
 
-    public State State { get { return _state; } }
+    public State State
+    {
+      get { return _state; }
+    }
   }
 }

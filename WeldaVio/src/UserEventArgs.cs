@@ -4,6 +4,7 @@ using WeldaVio.GarveTec_API;
 namespace WeldaVio
 {
   /// <summary>
+  /// Event data that carries user information.
   /// UserInfo is settable and stays null until assigned.
   /// </summary>
   public class UserEventArgs : EventArgs

@@ -5,16 +5,19 @@ using System.Threading;
 namespace WeldaVio.Readers
 {
   /// <summary>
-  /// Meant for a using block on one thread. It switches CurrentCulture to en-US and restores the
-  /// previous culture on Dispose. CurrentUICulture is left unchanged.
+  /// Switches the current thread's culture to en-US for the lifetime of a using block. Dispose
+  /// restores the previous culture, so it must be called on the same thread.
+  /// CurrentUICulture is left unchanged.
   /// </summary>
-  class UILanguageHelper : IDisposable
+  internal class UILanguageHelper : IDisposable
   {
     private CultureInfo _currentCulture;
 
     public UILanguageHelper()
     {
       _currentCulture = Thread.CurrentThread.CurrentCulture;
+
+      // Lets change the current culture to a culture with English UI labels
       Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
     }
 
