@@ -81,7 +81,7 @@ namespace WeldaVio.Windows
         /// Bitwise complement of WS_EX_NOACTIVATE, for use with &amp; so only that one style bit is
         /// cleared and every other extended style is kept.
         /// </summary>
-        private const int WS_EX_NOACTIVATE_OFF = ~0x08000000;
+        private const int WS_EX_NOACTIVATE_OFF = ~WS_EX_NOACTIVATE;
         private WeldaVio.Xaml.Elements.ToolbarButton _mouseDownButton;
         private GifImage _loadingButton;
         private System.Timers.Timer _focusOutTimer;
