@@ -364,7 +364,7 @@ namespace WeldaVio.PDFReader.Reader
                 textSel.SelectChars((uint)position.CharIndex, (uint)length, true, false);
                 // The selection is registered and made active before it is shown and scrolled to.
                 stdSel.OnAdd(document);
-                document.ActiveSel = (IPXV_DocSelection)stdSel;
+                document.ActiveSel = stdSel;
                 stdSel.Show(true, false);
                 documentTextInfo.ScrollIntoView(position);
             }
@@ -555,7 +555,7 @@ namespace WeldaVio.PDFReader.Reader
                 IPXV_TextSelection stdSel = (IPXV_TextSelection)document.CreateStdSel((uint)SDKWrapper.PxvInst.Str2ID("selection.text", true));
 
                 stdSel.SetCaretPos((uint)position.PageIndex, (uint)position.LineIndex, (uint)position.CharIndex);
-                document.ActiveSel = (IPXV_DocSelection)stdSel;
+                document.ActiveSel = stdSel;
                 stdSel.Show(true, false);
             }
         }
@@ -632,7 +632,7 @@ namespace WeldaVio.PDFReader.Reader
                 string handle = _handle;
                 // Invoke blocks until the window thread has run the call, because the SDK objects
                 // are used only on that thread.
-                return (T)_dispatchers[handle].Invoke(new Func<T>(() =>
+                return _dispatchers[handle].Invoke(new Func<T>(() =>
                 {
                     try
                     {
