@@ -66,7 +66,7 @@ namespace WeldaVio.Windows {
         /// Runs the hiding on the UI thread that owns the provider windows.
         /// </summary>
         void _service_LoggedIn(object sender, UserEventArgs e) {
-            Dispatcher.Invoke((Action) (() => {
+            Dispatcher.Invoke(() => {
                 if (_uniCLoginWindow.IsVisible) {
                     _uniCLoginWindow.Hide();
                 }
@@ -82,7 +82,7 @@ namespace WeldaVio.Windows {
                 if (_solleriaLoginWindow.IsVisible) {
                     _solleriaLoginWindow.Hide();
                 }
-            }));
+            });
         }
 
         public void SetErrorMessage(string message) {
@@ -186,16 +186,16 @@ namespace WeldaVio.Windows {
         /// reports no signed-in user.
         /// </summary>
         void ThirdPartyLoginWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-            Dispatcher.Invoke((Action) (() => {
+            Dispatcher.Invoke(() => {
                 var loginWindow = (Window) sender;
                 if ((loginWindow == null || loginWindow.Visibility != Visibility.Visible) && !_service.IsLoggedIn) {
                     Show();
                 }
-            }));
+            });
         }
 
         void ThirdPartyLoginWindow_LoginFailed(object sender, LoginFaildedEventArgs e) {
-            Dispatcher.Invoke((Action) (() => {
+            Dispatcher.Invoke(() => {
                 // Show() comes first because showing clears the error text; setting the message
                 // afterwards keeps it visible.
                 Show();
@@ -238,7 +238,7 @@ namespace WeldaVio.Windows {
                 }
 
                 SetErrorMessage(errorMessage);
-            }));
+            });
         }
 
         /// <summary>

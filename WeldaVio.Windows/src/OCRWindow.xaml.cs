@@ -601,7 +601,7 @@ namespace WeldaVio.Windows
                 {
                     // Invoke waits for the modal message box, so it is closed before the task ends
                     // and Reset runs.
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         // A session error shows no message here.
                         if (ex is InvalidSessionIdException)
@@ -615,7 +615,7 @@ namespace WeldaVio.Windows
                         {
                             MessageBox.Show(this, Translations.Unexpected_error + " (" + ex.Message + ")", Translations.Error);
                         }
-                    }));
+                    });
                 }
             });
 
@@ -669,10 +669,10 @@ namespace WeldaVio.Windows
                 }
                 catch (Exception ex)
                 {
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         MessageBox.Show(this, Translations.Unexpected_error + " (" + ex.Message + ")", Translations.Error);
-                    }));
+                    });
                 }
             });
 
@@ -825,16 +825,16 @@ namespace WeldaVio.Windows
                 else
                 {
                     // This runs on a worker thread, so message boxes go through the Dispatcher.
-                    Dispatcher.Invoke((Action)(() =>
+                    Dispatcher.Invoke(() =>
                     {
                         MessageBox.Show(this, Translations.No_OCR_pages_available, Translations.Error);
-                    }));
+                    });
                     return false;
                 }
             }
             catch (Exception ex)
             {
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     if (ex is InvalidSessionIdException)
                     {
@@ -857,7 +857,7 @@ namespace WeldaVio.Windows
                             MessageBox.Show(this, Translations.Unexpected_error + " (" + errorMessage + ")", Translations.Error);
                         }
                     }
-                }));
+                });
 
                 return false;
             }

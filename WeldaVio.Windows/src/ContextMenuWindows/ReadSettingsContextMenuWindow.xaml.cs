@@ -67,7 +67,7 @@ namespace WeldaVio.Windows.ContextMenuWindows {
             bool profileAvailable = _service.IsProfileAvailable(WeldaVio.Core.ConfigurationManager.Configuration.ProfileName);
             Slider.IsEnabled = profileAvailable;
             if (profileAvailable) {
-                Slider.Value = (double)_service.Profile.ProsodyRate;
+                Slider.Value = _service.Profile.ProsodyRate;
                 SetSliderText(_service.Profile.ProsodyRate);
             }
             StopAfterSentence.IsEnabled = profileAvailable;
