@@ -79,7 +79,7 @@ namespace WeldaVio.OfflineContent
                 // An unknown size (0) gives 0 rather than a division by zero; 2,097,152 of
                 // 8,388,608 bytes gives 0.25.
                 if (Size == 0) return 0;
-                return (float)Downloaded / (float)Size;
+                return (float)Downloaded / Size;
             }
         }
 

@@ -880,7 +880,7 @@ namespace WeldaVio.OfflineContent
             if (size == 0)
                 return 0;
             else
-                return (double)downloaded / (double)size * 100;
+                return (double)downloaded / size * 100;
         }
 
         #endregion

@@ -101,7 +101,7 @@ namespace WeldaVio.TTS
                             mark.TextLength = byteOffsets[m.getEndTextOffset() - 1] - mark.TextIndex + 1;
                             // Mark sample offsets restart with each chunk, so samples already
                             // written are added before converting to seconds.
-                            mark.AudioTime = (float)(m.getSampleOffset() + (float)(currentSampleOffset)) / (float)(iSampleRate);
+                            mark.AudioTime = (float)(m.getSampleOffset() + (float)(currentSampleOffset)) / iSampleRate;
 
                             if (currentMarkOffset > 0)
                             {
@@ -117,7 +117,7 @@ namespace WeldaVio.TTS
                     Int16[] iSamples = w.getSamples();
                     byte[] byte_samples = new byte[iSamples.Length * 2];
                     // BlockCopy counts bytes, so two bytes per 16-bit sample.
-                    Buffer.BlockCopy(iSamples, 0, byte_samples, 0, (int)iSamples.Length * 2);
+                    Buffer.BlockCopy(iSamples, 0, byte_samples, 0, iSamples.Length * 2);
                     RiffAppend(stream, byte_samples, (uint)iSamples.Length);
                     currentSampleOffset = currentSampleOffset + iSamples.Length;
                 }
@@ -137,7 +137,7 @@ namespace WeldaVio.TTS
                 if (ttsMarksList.Count() > 0 && ttsMarksList.Count() > currentMarkOffset - 1)
                 {
                     // The last word runs to the end of the audio.
-                    ttsMarksList[currentMarkOffset - 1].AudioDuration = ((float)currentSampleOffset / (float)iSampleRate) - ttsMarksList[currentMarkOffset- 1].AudioTime;
+                    ttsMarksList[currentMarkOffset - 1].AudioDuration = ((float)currentSampleOffset / iSampleRate) - ttsMarksList[currentMarkOffset- 1].AudioTime;
                 }
             }
             catch (Exception)
@@ -178,7 +178,7 @@ namespace WeldaVio.TTS
             int charCount = 0;
             for (int i = 0; i < utf8Array.Length; i++)
             {
-                if ((utf8Array[i] & (byte)0b11000000) == 0b10000000)
+                if ((utf8Array[i] & 0b11000000) == 0b10000000)
                 {
                     charCount++;
                 }
