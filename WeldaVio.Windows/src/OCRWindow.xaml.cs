@@ -382,9 +382,9 @@ namespace WeldaVio.Windows
                 while (true)
                 {
                     // Show the save dialog.
-                    var fsdresult = _sfd.ShowDialog();
+                    var sfdResult = _sfd.ShowDialog();
 
-                    if (fsdresult == false)
+                    if (sfdResult == false)
                     {
                         // If the user cancels, do nothin.
                         return;

@@ -1212,12 +1212,12 @@ namespace WeldaVio.Windows
             if (bottom > screenRect.Bottom)
             {
                 // Move the window up so it will appear above the clicked button
-                var topTop = Top - button.TranslatePoint(new Point(0, 0), this).Y - windowHeight + margin.Bottom + margin.Top + this.BorderMargin.Top + 4;
+                var topAbove = Top - button.TranslatePoint(new Point(0, 0), this).Y - windowHeight + margin.Bottom + margin.Top + this.BorderMargin.Top + 4;
                 // The window is flipped above the button only if it then fits under the screen
                 // top. Otherwise it stays below, even if it runs past the bottom.
-                if (topTop > screenRect.Top)
+                if (topAbove > screenRect.Top)
                 {
-                    top = topTop;
+                    top = topAbove;
                 }
             }
 
