@@ -48,11 +48,11 @@ namespace WeldaVio.PDFReader.Extensions
 
             // Stamps are paired by text and then every other field must match; duplicate texts can
             // multiply pairs, so the count test relies on text being unique within each list.
-            var properlyJoin = stamps.Join(compareStamps, s => s.Text, c => c.Text, (s, c) => new { s, c })
+            var matchingStamps = stamps.Join(compareStamps, s => s.Text, c => c.Text, (s, c) => new { s, c })
                 .Where(a => a.c.Page == a.s.Page && a.c.X == a.s.X && a.c.Y == a.s.Y && a.c.Width == a.s.Width && a.c.Height == a.s.Height && a.c.Font == a.s.Font && a.c.FontSize == a.s.FontSize && a.c.Color == a.s.Color && a.c.IsDeprecated == a.s.IsDeprecated)
                 .Select(a => a.s);
 
-            return properlyJoin.Count() == compareStamps.Count;
+            return matchingStamps.Count() == compareStamps.Count;
         }
     }
 }
