@@ -186,11 +186,11 @@ namespace WeldaVio.Helpers
         /// </summary>
         private static void _automationElement_onToolTipClosed(object sender, AutomationEventArgs args)
         {
-            var previousToolTipOpendTriggered = _toolTipOpenedTriggered;
+            var previousToolTipOpenedTriggered = _toolTipOpenedTriggered;
             _toolTipOpenedTriggered = false;
             _toolTipAutomationElement = null;
 
-            if (previousToolTipOpendTriggered)
+            if (previousToolTipOpenedTriggered)
                 OnToolTipClosed((AutomationElement)sender);
         }
 

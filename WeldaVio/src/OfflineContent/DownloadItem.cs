@@ -117,18 +117,18 @@ namespace WeldaVio.OfflineContent
                         HttpWebRequest request = WebRequestFactory.CreateWebRequest(DownloadUrl);
                         request.Method = "HEAD";
 
-                        string lenghtHeader = "";
+                        string lengthHeader = "";
                         using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                         {
-                            lenghtHeader = response.GetResponseHeader("Content-Length");
+                            lengthHeader = response.GetResponseHeader("Content-Length");
                         }
 
-                        long lenght = 0;
+                        long length = 0;
                         // A missing or non-numeric Content-Length leaves Size at 0, yet
                         // OnSizeFetched is still raised.
-                        if (long.TryParse(lenghtHeader, out lenght))
+                        if (long.TryParse(lengthHeader, out length))
                         {
-                            Size = lenght;
+                            Size = length;
                             // A file already as long as the reported size needs no download, only
                             // unzipping; an item that has started meanwhile keeps its own status.
                             if (Size == Downloaded && Status == DownloadItemStatus.NotStarted) Status = DownloadItemStatus.Downloaded;

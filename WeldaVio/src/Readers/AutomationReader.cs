@@ -127,7 +127,7 @@ namespace WeldaVio.Readers
                     decrement++;
                     ch = chars.ElementAt(i);
 
-                    int found_char = 0;
+                    int mismatches = 0;
 
                     for (int j = 0; j < Separators.SentenceSeparators.Length; j++)
                     {
@@ -150,10 +150,10 @@ namespace WeldaVio.Readers
                     {
                         if (ch != Separators.AllSeparatorsEscaped.ElementAt(j))
                         {
-                            found_char++;
+                            mismatches++;
                             // The character matched none of the separators, i.e. it is ordinary
                             // text.
-                            if (found_char == Separators.AllSeparatorsEscaped.Length)
+                            if (mismatches == Separators.AllSeparatorsEscaped.Length)
                             {
                                 lookingForStartFullStop = true;
                             }
@@ -167,7 +167,7 @@ namespace WeldaVio.Readers
                 string result = "";
 
 
-                int found_char2 = 0;
+                int boundaryMismatches = 0;
                 // lookIndex stays 0 when no earlier sentence end was found, so the whole read text
                 // from its first character is used.
                 ch = chars.ElementAt(lookIndex);
@@ -176,9 +176,9 @@ namespace WeldaVio.Readers
                 {
                     if (ch != Separators.AllSeparatorsEscaped.ElementAt(i))
                     {
-                        found_char2++;
+                        boundaryMismatches++;
                         // The boundary character itself is kept only when it is not a separator.
-                        if (found_char2 == Separators.AllSeparatorsEscaped.Length)
+                        if (boundaryMismatches == Separators.AllSeparatorsEscaped.Length)
                         {
                             result += chars.ElementAt(lookIndex);
                             decrement++;

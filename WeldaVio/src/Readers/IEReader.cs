@@ -483,14 +483,14 @@ namespace WeldaVio.Readers
                     }
                     range.setEndPoint("EndToStart", range);
                     range.moveEnd("character", length);
-                    int Length_OFFSET = 0;
+                    int lengthOffset = 0;
                     // Characters the range skips, such as the parts of a line break, can leave
                     // Text shorter than the requested length. The end grows one step at a time, at
                     // most ERROR_COUNT times.
-                    while (range.Text.Length < length && Length_OFFSET < ERROR_COUNT)
+                    while (range.Text.Length < length && lengthOffset < ERROR_COUNT)
                     {
                         range.moveEnd("character", 1);
-                        Length_OFFSET++;
+                        lengthOffset++;
                     }
                     string now = range.Text;
                     // A leading space or colon with no trailing space means the range sits one
@@ -532,12 +532,12 @@ namespace WeldaVio.Readers
                     _lastSelectedWordStart = startIndex;
                     // When the growth loop ran out of tries, its count is treated as meaningless
                     // and the stored offset goes back to 0.
-                    if (Length_OFFSET < ERROR_COUNT)
+                    if (lengthOffset < ERROR_COUNT)
                     {
                         // The stored length includes the skipped characters so that the next
                         // relative move measures from the real end of this range.
-                        _lastSelectedWordLength = length + Length_OFFSET;
-                        _lastNoCharSignsOffset = Length_OFFSET;
+                        _lastSelectedWordLength = length + lengthOffset;
+                        _lastNoCharSignsOffset = lengthOffset;
                     }
                     else
                     {

@@ -404,12 +404,12 @@ namespace WeldaVio.Readers
                         // Show message box with possibility to select
                         MessageBoxCustom.OK = "Læs";
                         MessageBoxCustom.Register();
-                        var messageBoxtText = "Vent venligst. \r\n" +
+                        var messageBoxText = "Vent venligst. \r\n" +
                                               "Du har valgt at få oplæst mere end tre sider. \r\n" +
                                               "På nuværende tidspunkt er det kun muligt at få oplæst tre sider sammenhængende.";
 
                         MessageBox.Show(
-                                        messageBoxtText,
+                                        messageBoxText,
                                         "Mere end tre sider markeret",
                                         MessageBoxButtons.OK);
                         MessageBoxCustom.Unregister();

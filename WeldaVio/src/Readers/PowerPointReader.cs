@@ -313,12 +313,12 @@ namespace WeldaVio.Readers
 
             var notFound = false;
             var deeperCheck = false;
-            int wordStart2 = 0;
+            int scannedCount = 0;
             for (int i = arr.Length - 1; i >= 0; i--)
             {
                 // Counts the characters scanned. This also counts the separator that ends the
                 // scan.
-                wordStart2 += 1;
+                scannedCount += 1;
                 ch = arr.ElementAt(i);
 
                 var sameCount = 0;
@@ -368,7 +368,7 @@ namespace WeldaVio.Readers
                     if (incremented == Separators.AllSeparatorsEscaped.Length)
                     {
                         word += arr.ElementAt(wordStart);
-                        wordStart2 += 1;
+                        scannedCount += 1;
                     }
                 }
             }
@@ -380,7 +380,7 @@ namespace WeldaVio.Readers
 
             // GetCursorPosition re-reads the live selection end, and SetCursorPosition re-parses
             // the document.
-            SetCursorPosition(GetCursorPosition() - (wordStart2-1));
+            SetCursorPosition(GetCursorPosition() - (scannedCount-1));
 
 
             return word;

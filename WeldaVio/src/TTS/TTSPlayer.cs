@@ -419,13 +419,13 @@ namespace WeldaVio.TTS
                 }
 
                 //make update every 50 ms
-                var miliseconds = 50;
+                var milliseconds = 50;
                 // Work time is subtracted from the period: 12 ms of selecting sleeps 38 ms, and 50
                 // ms or more skips the sleep.
                 var elapsedTime = (int)(DateTime.Now - startHighlight).TotalMilliseconds;
-                if (miliseconds - elapsedTime > 0)
+                if (milliseconds - elapsedTime > 0)
                 {
-                    Thread.Sleep(miliseconds - elapsedTime);
+                    Thread.Sleep(milliseconds - elapsedTime);
                 }
             }
 
