@@ -84,7 +84,7 @@ namespace WeldaVio.PDFReader
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, "Opening " + filePath + " failed.");
+                Logger.LogException(ex, "Opening " + filePath + " failed.");
                 Dialogs.MessageBox.Show(this, Translations.Problem_with_the_pdf_document, Translations.Error);
             }
         }
@@ -158,7 +158,7 @@ namespace WeldaVio.PDFReader
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, "Saving " + filePath + " failed.");
+                Logger.LogException(ex, "Saving " + filePath + " failed.");
                 Dialogs.MessageBox.Show(this, Translations.Cannot_save_no_permission_or_file_in_use, Translations.Error);
                 return false;
             }
@@ -207,7 +207,7 @@ namespace WeldaVio.PDFReader
             }
             catch (PDFXCException ex)
             {
-                Logger.LogExeption(ex, "Rotating failed.");
+                Logger.LogException(ex, "Rotating failed.");
                 Dialogs.MessageBox.Show(this, Translations.Unexpected_error, Translations.Error);
             }
         }
@@ -309,7 +309,7 @@ namespace WeldaVio.PDFReader
             catch (Exception ex)
             {
                 EndProgress();
-                Logger.LogExeption(ex, "OCR failed.");
+                Logger.LogException(ex, "OCR failed.");
                 Dialogs.MessageBox.Show(this, string.Format(Translations.Unexpected_error_with_code, ex.Message), Translations.Error);
             }
             File.Delete(result);

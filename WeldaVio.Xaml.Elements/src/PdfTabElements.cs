@@ -117,7 +117,7 @@ namespace WeldaVio.Xaml.Elements
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
                 Console.WriteLine(ex);
             }
         }

@@ -156,7 +156,7 @@ namespace WeldaVio
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, "Logout at the service failed.");
+                Logger.LogException(ex, "Logout at the service failed.");
             }
             Configuration.SessionId = "";
             Configuration.UserInfo = null;
@@ -517,7 +517,7 @@ namespace WeldaVio
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, "Abbreviations could not be fetched.");
+                Logger.LogException(ex, "Abbreviations could not be fetched.");
             }
         }
     }

@@ -19,7 +19,7 @@ namespace WeldaVio.PDFReader.Extensions
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
                 // Falls back to the line of the previous character, for example when the index is
                 // past the page's last character; the first character has none and is on line 0.
                 return charIndex > 0 ? pageText.get_CharLineIndex(charIndex - 1) : 0;

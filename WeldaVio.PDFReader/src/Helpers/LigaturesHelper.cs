@@ -193,7 +193,7 @@ namespace WeldaVio.PDFReader.Helpers
 			catch (Exception ex)
 			{
 				// On any exception the partial map built so far is still cached and returned.
-				Logger.LogExeption(ex, ex.Message);
+				Logger.LogException(ex, ex.Message);
 				//Ignore
 			}
 
@@ -361,14 +361,14 @@ namespace WeldaVio.PDFReader.Helpers
 						}
 						catch (Exception ex1)
 						{
-							Logger.LogExeption(ex1, ex1.Message);
+							Logger.LogException(ex1, ex1.Message);
 							//Ignore that, no problem
 						}
 					}
 				}
 				catch (Exception ex2)
 				{
-					Logger.LogExeption(ex2, ex2.Message);
+					Logger.LogException(ex2, ex2.Message);
 					//Ignore that, no problem
 				}
 			}

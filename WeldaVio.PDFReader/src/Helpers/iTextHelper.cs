@@ -50,7 +50,7 @@ namespace WeldaVio.PDFReader.Helpers
             }
             catch (NullReferenceException ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
                 // Only a null reference raised inside ReadOCProperties means the file is invalid;
                 // any other one is rethrown after logging.
                 if (ex.StackTrace.Contains("ReadOCProperties("))
@@ -132,7 +132,7 @@ namespace WeldaVio.PDFReader.Helpers
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogExeption(ex, ex.Message);
+                    Logger.LogException(ex, ex.Message);
                     //ignore
                 }
             }

@@ -141,7 +141,7 @@ namespace WeldaVio.PDFReader.OCR
         }
         catch (Exception e)
         {
-          Logger.LogExeption(e,e.Message);
+          Logger.LogException(e,e.Message);
 
           OcrStatus = OcrStatus.Error;
           // Rethrown so the awaiting caller sees the failure. The Error status is not raised
@@ -186,12 +186,12 @@ namespace WeldaVio.PDFReader.OCR
         }
         catch (Exception e)
         {
-          Logger.LogExeption(e,e.Message);
+          Logger.LogException(e,e.Message);
         }
       }
       catch (Exception e)
       {
-        Logger.LogExeption(e,e.Message);
+        Logger.LogException(e,e.Message);
       }
     }
     /// <summary>

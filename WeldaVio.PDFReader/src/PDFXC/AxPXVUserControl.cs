@@ -67,7 +67,7 @@ namespace WeldaVio.PDFReader.PDFXC
       }
       catch (Exception e)
       {
-        Logger.LogExeption(e,e.Message);
+        Logger.LogException(e,e.Message);
         Console.WriteLine(SDKWrapper.FormatError(e));
       }
     }
@@ -117,7 +117,7 @@ namespace WeldaVio.PDFReader.PDFXC
       }
       catch (Exception e)
       {
-        Logger.LogExeption(e,e.Message);
+        Logger.LogException(e,e.Message);
         Console.WriteLine(SDKWrapper.FormatError(e));
       }
     }

@@ -75,7 +75,7 @@ namespace WeldaVio.PDFReader.PDFXC
 			}
 			catch (Exception ex)
 			{
-				WeldaVio.Helpers.Logger.LogExeption(ex, ex.Message);
+				WeldaVio.Helpers.Logger.LogException(ex, ex.Message);
 				// On any failure the document is treated as OCG-valid, so an error here never
 				// stops the document from opening.
 				this.IsOcgValid = true;

@@ -56,7 +56,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
                 return false;
             }
         }

@@ -86,7 +86,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 Console.WriteLine(e);
             }
         }
@@ -127,7 +127,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
             return null;
@@ -309,7 +309,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -462,7 +462,7 @@ namespace WeldaVio.PDFReader.PDFXC
                         }
                         catch (Exception e)
                         {
-                            Logger.LogExeption(e, e.Message);
+                            Logger.LogException(e, e.Message);
                             if (passwordHandler == null)
                             {
                                 doc.Close();
@@ -497,14 +497,14 @@ namespace WeldaVio.PDFReader.PDFXC
                                 }
                                 catch (Exception e)
                                 {
-                                    Logger.LogExeption(e, e.Message);
+                                    Logger.LogException(e, e.Message);
                                 }
                             }), DispatcherPriority.ApplicationIdle);
                         }
                     }
                     catch (Exception e)
                     {
-                        Logger.LogExeption(e, e.Message);
+                        Logger.LogException(e, e.Message);
                         // Ignore
                     }
                 }));
@@ -514,7 +514,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -544,7 +544,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -567,7 +567,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -593,7 +593,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -622,7 +622,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
             finally
@@ -734,7 +734,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e, e.Message);
+                Logger.LogException(e, e.Message);
                 throw new PDFXCException(FormatError(e), e);
             }
         }
@@ -819,7 +819,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e,e.Message);
+                Logger.LogException(e,e.Message);
                 Console.WriteLine(FormatError(e));
             }
         }
@@ -956,7 +956,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e,e.Message);
+                Logger.LogException(e,e.Message);
             }
             return str.Value;
         }
@@ -1049,7 +1049,7 @@ namespace WeldaVio.PDFReader.PDFXC
             }
             catch (Exception e)
             {
-                Logger.LogExeption(e,e.Message);
+                Logger.LogException(e,e.Message);
                 Console.WriteLine(e.Message);
             }
         }

@@ -610,14 +610,14 @@ namespace WeldaVio.PDFReader.Reader
                     }
                     catch (Exception ex)
                     {
-                        Logger.LogExeption(ex, ex.Message);
+                        Logger.LogException(ex, ex.Message);
                     }
 
                 }));
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
             }
         }
 
@@ -643,7 +643,7 @@ namespace WeldaVio.PDFReader.Reader
                     }
                     catch (Exception ex)
                     {
-                        Logger.LogExeption(ex, ex.Message);
+                        Logger.LogException(ex, ex.Message);
                     }
 
                     if (typeof(T) == typeof(int))
@@ -654,7 +654,7 @@ namespace WeldaVio.PDFReader.Reader
             }
             catch (Exception ex)
             {
-                Logger.LogExeption(ex, ex.Message);
+                Logger.LogException(ex, ex.Message);
             }
 
             if (typeof(T) == typeof(int))

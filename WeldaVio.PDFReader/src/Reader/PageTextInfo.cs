@@ -127,7 +127,7 @@ namespace WeldaVio.PDFReader.Reader
 					}
 					catch (Exception ex)
 					{
-						WeldaVio.Helpers.Logger.LogExeption(ex, ex.Message);
+						WeldaVio.Helpers.Logger.LogException(ex, ex.Message);
 						lines.Add(new LineTextInfo(i, lineInfo, lineString, lineString));
 					}
 				}

@@ -50,7 +50,7 @@ namespace WeldaVio.Helpers
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogExeption(ex, "Profile work failed.");
+                    Logger.LogException(ex, "Profile work failed.");
                     item.Item2?.Dispatcher.BeginInvoke(new Action(() =>
                         MessageBox.Show(item.Item2, Translations.There_was_an_error_please_try_again, Translations.Error)));
                 }

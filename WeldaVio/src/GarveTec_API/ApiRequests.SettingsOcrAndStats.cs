@@ -79,7 +79,7 @@ namespace WeldaVio.GarveTec_API
             return null;
         }
 
-        public bool OCRForSingleFile(string choosedLanguage, string filePath, string outputfile)
+        public bool OCRForSingleFile(string chosenLanguage, string filePath, string outputfile)
         {
             try
             {
@@ -97,7 +97,7 @@ namespace WeldaVio.GarveTec_API
                 JObject parameters = new JObject();
                 JArray languages = new JArray();
 
-                languages.Add(choosedLanguage);
+                languages.Add(chosenLanguage);
 
                 parameters.Add("languages", languages);
 

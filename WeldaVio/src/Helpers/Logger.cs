@@ -22,7 +22,7 @@ namespace WeldaVio.Helpers
             Log("Unexpected: " + message);
         }
 
-        public static void LogExeption(Exception exception, string message)
+        public static void LogException(Exception exception, string message)
         {
             Log(message + Environment.NewLine + exception);
         }

@@ -41,7 +41,7 @@ namespace WeldaVio.Helpers
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogExeption(ex, "Version check failed.");
+                    Logger.LogException(ex, "Version check failed.");
                     return false;
                 }
             });
