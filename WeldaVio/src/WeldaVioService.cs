@@ -350,14 +350,14 @@ namespace WeldaVio
             UpdateScreenReader();
         }
 
-        /// <summary>Profiles whose language has no word prediction (no prediction dictionary).</summary>
+        /// <summary>Profiles whose language has no word prediction (no prediction dictionary); built on first use.</summary>
         public List<string> NoWordPredictionLanguages
         {
-            get { return _noWordPredictionLanguages; }
+            get { return _noWordPredictionLanguages.Value; }
         }
 
-        private static readonly List<string> _noWordPredictionLanguages =
-            OfflineContentManager.Languages.Keys.Concat(new[] { "ar-EG" }).Where(l => !OfflineContentHelper.IsValidDictionary(l)).ToList();
+        private static readonly Lazy<List<string>> _noWordPredictionLanguages = new Lazy<List<string>>(() =>
+            OfflineContentManager.Languages.Keys.Concat(new[] { "ar-EG" }).Where(l => !OfflineContentHelper.IsValidDictionary(l)).ToList());
 
         /// <summary>Profiles whose voices have the letter sounds embedded in the program.</summary>
         public List<string> ReadLetterLanguages

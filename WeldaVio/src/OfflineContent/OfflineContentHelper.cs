@@ -9,7 +9,7 @@ namespace WeldaVio.OfflineContent
 	public static class OfflineContentHelper
 	{
 		// Content and voice libraries are fetched over HTTPS; the scheme setting of the web service
-		// (WeldaVioScheme) applies here too. Read on use, as WeldaVioService's statics read this class.
+		// (WeldaVioScheme) applies here too. Read on use: the two classes' statics never read each other.
 		private static string _downloadUrl { get { return WeldaVioService.WELDAVIO_SCHEME + "://downloads.contentserver.example/get.php"; } }
 		private static string _downloadSecret = "YOUR_DOWNLOAD_SECRET";
 
