@@ -142,5 +142,5 @@ public class InsetShadow : Control
     /// </summary>
     public const string VisibleStatesGroupName = "VisibleStates";
     public const string VisibleName = "Visible";
-    public const string NotVisibleName = "NotVisible";
+    public const string NotVisibleName = "NotVisisble";
 }
